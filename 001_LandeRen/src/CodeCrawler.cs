@@ -48,15 +48,15 @@ namespace LandeRen
             // The third IndexWriter argument is the create flag: false appends to the index
             // already on disk, and true starts a new one in the empty folder.
             if (fileEntries.Length > 0)
-                indexWriter = new IndexWriter(pathIndex, new StandardAnalyzer(), false);
+                indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(pathIndex), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.APPEND });
             else
-                indexWriter = new IndexWriter(pathIndex, new StandardAnalyzer(), true);
+                indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(pathIndex), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.CREATE });
 
 
-            directory = Lucene.Net.Store.FSDirectory.GetDirectory(pathIndex, false);
+            directory = indexWriter.Directory;
             // The reader is a snapshot of the index as opened here; IsNewDocument checks paths and
             // checksums against it and deletes stale entries through it.
-            indexReader = IndexReader.Open(directory);
+            indexReader = DirectoryReader.Open(indexWriter, true);
 
             mylog = new LogErrors();
             
@@ -75,9 +75,9 @@ namespace LandeRen
             }
             finally
             {
-                indexWriter.Optimize();
-                indexWriter.Close();
-                indexReader.Close();
+                indexWriter.ForceMerge(1);
+                indexWriter.Dispose();
+                indexReader.Dispose();
             
             }
         }
@@ -223,10 +223,10 @@ namespace LandeRen
 
             bool bAdd = true;
 
-            if (indexReader.MaxDoc() > 0)
+            if (indexReader.MaxDoc > 0)
             {
 
-                for (int i = 0; i < indexReader.MaxDoc(); i++)
+                for (int i = 0; i < indexReader.MaxDoc; i++)
                 {
                     Document doc = indexReader.Document(i);
 
@@ -239,7 +239,7 @@ namespace LandeRen
                         if (iCrc16.ToString() != strCrc)
                         {
 
-                            indexReader.DeleteDocument(i);
+                            indexWriter.TryDeleteDocument(indexReader, i);
 
                         }
                         else
@@ -283,20 +283,20 @@ namespace LandeRen
                 Document doc = new Document();
 
 
-                doc.Add(new Field("text", sData, Field.Store.YES,
-                     Field.Index.TOKENIZED));
+                doc.Add(new TextField("text", sData,
+                     Field.Store.YES));
 
 
                 // All four fields are stored so a later crawl can read path and crc back from the
                 // index.
-                doc.Add(new Field("path", sObjName, Field.Store.YES,//path
-                        Field.Index.TOKENIZED));
+                doc.Add(new TextField("path", sObjName,//path
+                        Field.Store.YES));
 
-                doc.Add(new Field("title", sDBName, Field.Store.YES,
-                        Field.Index.TOKENIZED));
+                doc.Add(new TextField("title", sDBName,
+                        Field.Store.YES));
 
-                doc.Add(new Field("crc", iCrc.ToString(), Field.Store.YES,
-                        Field.Index.TOKENIZED));
+                doc.Add(new TextField("crc", iCrc.ToString(),
+                        Field.Store.YES));
 
 
                 indexWriter.AddDocument(doc);

@@ -32,11 +32,11 @@ namespace LandeRen
             pathIndex = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "OblanexDB");
             string[] arrFS = Directory.GetFileSystemEntries(pathIndex);
             if (arrFS.Length > 0)
-                indexWriter = new IndexWriter(pathIndex, new Lucene.Net.Analysis.Standard.StandardAnalyzer(), false);
+                indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(pathIndex), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.APPEND });
             else
-                indexWriter = new IndexWriter(pathIndex, new Lucene.Net.Analysis.Standard.StandardAnalyzer(), true);
-            directory = Lucene.Net.Store.FSDirectory.GetDirectory(pathIndex, false);
-            indexReader = IndexReader.Open(directory);
+                indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(pathIndex), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.CREATE });
+            directory = indexWriter.Directory;
+            indexReader = DirectoryReader.Open(indexWriter, true);
             try
             {
                     sDB2DatabaseName = sDBName;
@@ -86,9 +86,9 @@ namespace LandeRen
             }
             finally
             {
-                    indexWriter.Optimize();
-                indexWriter.Close();
-                indexReader.Close();
+                    indexWriter.ForceMerge(1);
+                indexWriter.Dispose();
+                indexReader.Dispose();
             }
         }
 
@@ -510,9 +510,9 @@ namespace LandeRen
         private bool IsNewDocument(string path, int iCrc16, string sDBName, string sObjectType, string sObjectName)
         {
             bool bRetVal = true;
-            if (indexReader.MaxDoc() > 0)
+            if (indexReader.MaxDoc > 0)
             {
-                for (int docId = 0; docId < indexReader.MaxDoc(); docId++)
+                for (int docId = 0; docId < indexReader.MaxDoc; docId++)
                 {
                     Document doc = indexReader.Document(docId);
                     string _path = doc.Get("path");
@@ -521,7 +521,7 @@ namespace LandeRen
                         string _crc16 = doc.Get("crc");
                         if (iCrc16.ToString() != _crc16)
                         {
-                            indexReader.DeleteDocument(docId);
+                            indexWriter.TryDeleteDocument(indexReader, docId);
                         }
                         else
                         {
@@ -582,10 +582,10 @@ namespace LandeRen
                 compCRC.Init(CRCTool.CRCCode.CRC_CCITT);
                 int iCRC = ((int)compCRC.crctablefast(bData));
                 Document doc = new Document();
-                doc.Add(new Field("text", _sData, Field.Store.YES, Field.Index.TOKENIZED));
-                doc.Add(new Field("path", _sDBName + "=>" + _sObjType + "->" + _sObjName, Field.Store.YES, Field.Index.TOKENIZED));
-                doc.Add(new Field("title", _sObjName, Field.Store.YES, Field.Index.TOKENIZED));
-                doc.Add(new Field("crc", iCRC.ToString(), Field.Store.YES, Field.Index.TOKENIZED));
+                doc.Add(new TextField("text", _sData, Field.Store.YES));
+                doc.Add(new TextField("path", _sDBName + "=>" + _sObjType + "->" + _sObjName, Field.Store.YES));
+                doc.Add(new TextField("title", _sObjName, Field.Store.YES));
+                doc.Add(new TextField("crc", iCRC.ToString(), Field.Store.YES));
                 indexWriter.AddDocument(doc);
             }
             catch (Exception)

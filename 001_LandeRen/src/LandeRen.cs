@@ -141,7 +141,7 @@ namespace LandeRen
 
 		private string DecryptPassword(string sPassword)
 		{
-			string key = "<blowfish-key>";
+			string key = "PASSPHRASE";
    			Blowfish_NET.BlowfishSimple blfs = new Blowfish_NET.BlowfishSimple(key);
 			return blfs.Decrypt(sPassword);
 		}

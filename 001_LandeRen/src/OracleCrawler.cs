@@ -102,16 +102,16 @@ namespace LandeRen
             // only when the folder has no entries, so an existing index is opened for appending
             // and is never wiped.
             if (entries.Length > 0)
-                indexWriter = new IndexWriter(pathIndex, new StandardAnalyzer(), false);
+                indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(pathIndex), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.APPEND });
             else
-                indexWriter = new IndexWriter(pathIndex, new StandardAnalyzer(), true);
+                indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(pathIndex), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.CREATE });
 
             // Create the Lucene index directory object.  false - since we don't want to delete or create directory.
-            directory = FSDirectory.GetDirectory(pathIndex, false);
+            directory = indexWriter.Directory;
 
             // Open a Lucene IndexReader object to all the delete on documents existing within the Index system
             //  in regards to items that have been deleted - should they exist.
-            indexReader = IndexReader.Open(directory);
+            indexReader = DirectoryReader.Open(indexWriter, true);
 
             // An exception that escapes the two inner blocks is swallowed here; the finally still
             // optimizes and closes the index either way.
@@ -237,13 +237,13 @@ namespace LandeRen
             finally
             {
                 //  Optimize writing to the index before closing the IndexWriter object.
-                indexWriter.Optimize();
+                indexWriter.ForceMerge(1);
 
                 // Optimize merges the index segments before the writer is closed.
-                indexWriter.Close();
+                indexWriter.Dispose();
                 // Closing the reader commits the deletions IsNewDocument made for items whose
                 // checksum changed.
-                indexReader.Close();
+                indexReader.Dispose();
             }
         }
 
@@ -560,10 +560,10 @@ namespace LandeRen
                     Document doc = new Document();
                     // All four fields are stored, and IsNewDocument reads "path" and "crc" back
                     // from these stored values.
-                    doc.Add(new Field("text", sData, Field.Store.YES, Field.Index.TOKENIZED));
-                    doc.Add(new Field("path", sDBName + "=>TABLE->" + sTableName, Field.Store.YES, Field.Index.TOKENIZED));
-                    doc.Add(new Field("title", sTableName, Field.Store.YES, Field.Index.TOKENIZED));
-                    doc.Add(new Field("crc", dwCrc16.ToString(), Field.Store.YES, Field.Index.TOKENIZED));
+                    doc.Add(new TextField("text", sData, Field.Store.YES));
+                    doc.Add(new TextField("path", sDBName + "=>TABLE->" + sTableName, Field.Store.YES));
+                    doc.Add(new TextField("title", sTableName, Field.Store.YES));
+                    doc.Add(new TextField("crc", dwCrc16.ToString(), Field.Store.YES));
                     indexWriter.AddDocument(doc);
                 }
             }
@@ -600,11 +600,11 @@ namespace LandeRen
                 int dwCrc16 = (int)compCRC.crctablefast(ToBytes);
 
                 Document doc = new Document();
-                doc.Add(new Field("text", sData, Field.Store.YES, Field.Index.TOKENIZED));
+                doc.Add(new TextField("text", sData, Field.Store.YES));
 
-                doc.Add(new Field("path", sDBName + "=>" + sObjectType + "->" + sObjectName, Field.Store.YES, Field.Index.TOKENIZED));
-                doc.Add(new Field("title", sObjectName, Field.Store.YES, Field.Index.TOKENIZED));
-                doc.Add(new Field("crc", dwCrc16.ToString(), Field.Store.YES, Field.Index.TOKENIZED));
+                doc.Add(new TextField("path", sDBName + "=>" + sObjectType + "->" + sObjectName, Field.Store.YES));
+                doc.Add(new TextField("title", sObjectName, Field.Store.YES));
+                doc.Add(new TextField("crc", dwCrc16.ToString(), Field.Store.YES));
                 // Runs on a thread-pool thread through the indexWriter field that the constructor
                 // optimizes and closes in its finally.
                 indexWriter.AddDocument(doc);
@@ -628,11 +628,11 @@ namespace LandeRen
             // document.
             bool bIsNewDoc = true;
 
-            if (indexReader.MaxDoc() > 0)
+            if (indexReader.MaxDoc > 0)
             {
                 // Scans stored documents in order and stops at the first one whose stored "path"
                 // equals the given path, so each call costs up to MaxDoc reads.
-                for (int ndx = 0; ndx < indexReader.MaxDoc(); ndx++)
+                for (int ndx = 0; ndx < indexReader.MaxDoc; ndx++)
                 {
                     Document docRec = indexReader.Document(ndx);
                     string sInxPath = docRec.Get("path");
@@ -648,7 +648,7 @@ namespace LandeRen
                             // The old document is marked deleted through the reader, and bIsNewDoc
                             // stays true so the caller adds the replacement; the deletion is
                             // committed when the reader closes.
-                            indexReader.DeleteDocument(ndx);
+                            indexWriter.TryDeleteDocument(indexReader, ndx);
                         }
                         else
                         {
@@ -706,6 +706,7 @@ namespace LandeRen
             {
                 try
                 {
+                    Append(sErrorMsg);
                 }
                 catch (Exception)
                 {
@@ -721,6 +722,13 @@ namespace LandeRen
         {
             if (iDebug == 1)
             {
+                try
+                {
+                    Append(sErrorMsg + "\t" + sErrorProc);
+                }
+                catch (Exception)
+                {
+                }
             }
         }
 
@@ -730,10 +738,24 @@ namespace LandeRen
             {
                 try
                 {
+                    Append(sErrorMsg + "\t" + sErrorProc + "\t" + sUserId);
                 }
                 catch (Exception)
                 {
                 }
+            }
+        }
+
+        /// <summary>
+        /// Appends one timestamped line to LandeRen.log beside settings.xml; the index folder
+        /// stays free of it, since any entry there makes the crawlers open an existing index.
+        /// </summary>
+        private static void Append(string sLine)
+        {
+            string sLogFile = Path.Combine(Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), "LandeRen.log");
+            lock (typeof(LogErrors))
+            {
+                File.AppendAllText(sLogFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + sLine + Environment.NewLine);
             }
         }
     }

@@ -29,11 +29,11 @@ namespace LandeRen
 			pathIndex=System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData),"OblanexDB");
 			string[] arr=System.IO.Directory.GetFileSystemEntries(pathIndex);
 			if (arr.Length>0)
-				indexWriter=new IndexWriter(pathIndex,new Lucene.Net.Analysis.Standard.StandardAnalyzer(),false);
+				indexWriter=new IndexWriter(Lucene.Net.Store.FSDirectory.Open(pathIndex), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.APPEND });
 			else
-				indexWriter=new IndexWriter(pathIndex,new Lucene.Net.Analysis.Standard.StandardAnalyzer(),true);
-			directory=Lucene.Net.Store.FSDirectory.GetDirectory(pathIndex,false);
-			indexReader = IndexReader.Open(directory); 
+				indexWriter=new IndexWriter(Lucene.Net.Store.FSDirectory.Open(pathIndex), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.CREATE });
+			directory=indexWriter.Directory;
+			indexReader = DirectoryReader.Open(indexWriter, true); 
 			try
 			{
 				sSQLDatabaseName=sDBName;
@@ -46,9 +46,9 @@ namespace LandeRen
 			}
 			finally
 			{
-				indexWriter.Optimize();
-				indexWriter.Close();
-				indexReader.Close();
+				indexWriter.ForceMerge(1);
+				indexWriter.Dispose();
+				indexReader.Dispose();
 			}
 		}
 		private void CrawlSqlDB()
@@ -340,10 +340,10 @@ namespace LandeRen
 				compCRC.Init(Communication.IO.Tools.CRCTool.CRCCode.CRC_CCITT );
 				int iCrc16=(int)compCRC.crctablefast( buf);
 				Document doc=new Document();
-				doc.Add( new Field("text", sData,Field.Store.YES,Field.Index.TOKENIZED));
-				doc.Add( new Field("path",sDBName + "=>PROCEDURE->" + sProcName,Field.Store.YES,Field.Index.TOKENIZED));
-				doc.Add( new Field("title",sProcName,Field.Store.YES,Field.Index.TOKENIZED));
-				doc.Add( new Field("crc",iCrc16.ToString(),Field.Store.YES,Field.Index.TOKENIZED));
+				doc.Add( new TextField("text", sData, Field.Store.YES));
+				doc.Add( new TextField("path", sDBName + "=>PROCEDURE->" + sProcName, Field.Store.YES));
+				doc.Add( new TextField("title", sProcName, Field.Store.YES));
+				doc.Add( new TextField("crc", iCrc16.ToString(), Field.Store.YES));
 				indexWriter.AddDocument( doc );
 			}
 			catch(Exception ex) 
@@ -369,10 +369,10 @@ namespace LandeRen
 				compCRC.Init(Communication.IO.Tools.CRCTool.CRCCode.CRC_CCITT );
 				int iCrc16=(int)compCRC.crctablefast( buf);
 				Document doc=new Document();
-				doc.Add( new Field("text", sData,Field.Store.YES,Field.Index.TOKENIZED));
-				doc.Add( new Field("path",sDBName + "=>TRIGGER->" + sTriggerName,Field.Store.YES,Field.Index.TOKENIZED));
-				doc.Add( new Field("title",sTriggerName,Field.Store.YES,Field.Index.TOKENIZED));
-				doc.Add( new Field("crc",iCrc16.ToString(),Field.Store.YES,Field.Index.TOKENIZED));
+				doc.Add( new TextField("text", sData, Field.Store.YES));
+				doc.Add( new TextField("path", sDBName + "=>TRIGGER->" + sTriggerName, Field.Store.YES));
+				doc.Add( new TextField("title", sTriggerName, Field.Store.YES));
+				doc.Add( new TextField("crc", iCrc16.ToString(), Field.Store.YES));
 				indexWriter.AddDocument( doc );
 			}
 			catch(Exception ex) 
@@ -535,10 +535,10 @@ namespace LandeRen
 				if (isNewDoc==true)
 				{
 					Document doc=new Document();
-					doc.Add( new Field("text", sData,Field.Store.YES,Field.Index.TOKENIZED));
-					doc.Add( new Field("path",sDatabaseName + "=>TABLE->" + sTableName,Field.Store.YES,Field.Index.TOKENIZED));
-					doc.Add( new Field("title",sTableName,Field.Store.YES,Field.Index.TOKENIZED));
-					doc.Add( new Field("crc",iCrc16.ToString(),Field.Store.YES,Field.Index.TOKENIZED));
+					doc.Add( new TextField("text", sData, Field.Store.YES));
+					doc.Add( new TextField("path", sDatabaseName + "=>TABLE->" + sTableName, Field.Store.YES));
+					doc.Add( new TextField("title", sTableName, Field.Store.YES));
+					doc.Add( new TextField("crc", iCrc16.ToString(), Field.Store.YES));
 					indexWriter.AddDocument( doc );
 				}
 			}
@@ -555,9 +555,9 @@ namespace LandeRen
 		private bool IsNewDocument(string path, int iCrc16, string sDBName, string sObjectType,string sObjectName)
 		{
 			bool bResult=true;
-			if (indexReader.MaxDoc()>0)
+			if (indexReader.MaxDoc>0)
 			{
-				for (int idx=0; idx < indexReader.MaxDoc(); idx++)
+				for (int idx=0; idx < indexReader.MaxDoc; idx++)
 				{				
 					Document doc = indexReader.Document(idx);
 					string DocPath=doc.Get("path");
@@ -566,7 +566,7 @@ namespace LandeRen
 						string sCrc=doc.Get("crc");
 						if(iCrc16.ToString()!=sCrc)
 						{
-							indexReader.DeleteDocument(idx);
+							indexWriter.TryDeleteDocument(indexReader, idx);
 						}
 						else
 						{

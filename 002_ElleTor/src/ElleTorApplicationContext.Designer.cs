@@ -149,7 +149,7 @@ namespace ElleTor
             }
             try
             {
-                System.ServiceProcess.ServiceController serviceController = new System.ServiceProcess.ServiceController("OblanexCrawler");
+                System.ServiceProcess.ServiceController serviceController = new System.ServiceProcess.ServiceController("ObdaLor");
                 if (serviceController.Status.Equals(System.ServiceProcess.ServiceControllerStatus.Stopped))
                 {
                     miStartCrawl.Text = "&Start Crawl";
@@ -252,7 +252,7 @@ namespace ElleTor
         {
             try
             {
-                System.ServiceProcess.ServiceController serviceController1 = new System.ServiceProcess.ServiceController("OblanexCrawler");
+                System.ServiceProcess.ServiceController serviceController1 = new System.ServiceProcess.ServiceController("ObdaLor");
                 if (serviceController1.Status.Equals(System.ServiceProcess.ServiceControllerStatus.Stopped))
                 {
                     miStartCrawl.Text = "St&op Crawl";
@@ -300,9 +300,9 @@ namespace ElleTor
             {
                 try
                 {
-                    searcher = new Lucene.Net.Search.IndexSearcher(pathIndex);
-                    searcher.Close();
-                    ElleTorNotifyIcon.Text = "Index Count: " + searcher.MaxDoc().ToString();
+                    searcher = new Lucene.Net.Search.IndexSearcher(Lucene.Net.Index.DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(pathIndex)));
+                    searcher.IndexReader.Dispose();
+                    ElleTorNotifyIcon.Text = "Index Count: " + searcher.IndexReader.MaxDoc.ToString();
                 }
                 catch (SystemException ex)
                 {

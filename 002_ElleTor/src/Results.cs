@@ -219,7 +219,7 @@ namespace ElleTor
             // number, for example href="42". A new IndexSearcher is opened for each lookup.
             while (reader.ReadAttributeValue())
             {
-                Lucene.Net.Search.IndexSearcher searcher = new Lucene.Net.Search.IndexSearcher(pathIndex );
+                Lucene.Net.Search.IndexSearcher searcher = new Lucene.Net.Search.IndexSearcher(Lucene.Net.Index.DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(pathIndex)));
                 Lucene.Net.Documents.Document doc = searcher.Doc(Convert.ToInt32(reader.Value));
                 string text = doc.Get("text");
 
@@ -240,6 +240,16 @@ namespace ElleTor
         private void MouseOverEventHandler(IHTMLEventObj e)
         {
 
+        }
+
+        /// <summary>
+        /// Each loaded page gets the click and mouse-over handlers on its document.
+        /// </summary>
+        private void axWebBrowser1_DocumentComplete(object sender, AxSHDocVw.DWebBrowserEvents2_DocumentCompleteEvent e)
+        {
+            HTMLDocumentEvents2_Event doc = (HTMLDocumentEvents2_Event)axWebBrowser1.Document;
+            doc.onclick += new HTMLDocumentEvents2_onclickEventHandler(ClickEventHandler);
+            doc.onmouseover += new HTMLDocumentEvents2_onmouseoverEventHandler(MouseOverEventHandler);
         }
 
         /// <summary>

@@ -323,7 +323,7 @@ namespace ElleTor
             try
             {
                 // A missing or unreadable index surfaces here as IOException.
-                searcher = new Lucene.Net.Search.IndexSearcher(pathIndex);
+                searcher = new Lucene.Net.Search.IndexSearcher(Lucene.Net.Index.DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(pathIndex)));
             }
             catch (System.IO.IOException ex)
             {
@@ -332,7 +332,7 @@ namespace ElleTor
                 return;
             }
             // An index with no documents is reported the same way as a damaged one.
-            if (searcher.MaxDoc() < 1)
+            if (searcher.IndexReader.MaxDoc < 1)
             {
                 streamWriterResults.Close();
                 MessageBox.Show("The index doesn't exist or is damaged. Please rebuild the index.");
@@ -350,9 +350,9 @@ namespace ElleTor
 
                 // Queries run against the "text" field. Data hits store their content in that
                 // field, and file hits are summarised from the file at "path".
-                Lucene.Net.QueryParsers.QueryParser parser = new Lucene.Net.QueryParsers.QueryParser("text", new Lucene.Net.Analysis.Standard.StandardAnalyzer());
+                Lucene.Net.QueryParsers.Classic.QueryParser parser = new Lucene.Net.QueryParsers.Classic.QueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_48, "text", new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48));
                 Lucene.Net.Search.Query q = parser.Parse(queryTxt);
-                Lucene.Net.Search.Hits hits = searcher.Search(q);
+                Lucene.Net.Search.TopDocs hits = searcher.Search(q, searcher.IndexReader.MaxDoc);
 
                 streamWriterResults.WriteLine("<TABLE id=\"Table1\" cellSpacing=\"0\" cellPadding=\"0\" border=\"0\">");
                 streamWriterResults.WriteLine("<TBODY>");
@@ -372,16 +372,16 @@ namespace ElleTor
                 streamWriterResults.WriteLine("\t<TR>");
                 streamWriterResults.WriteLine("\t\t<TD noWrap bgColor=\"#e5ecf9\"><FONT size=\"+1\">&nbsp;<STRONG>Database and Files</STRONG></FONT>&nbsp;</TD>");
                 streamWriterResults.WriteLine("\t\t<TD noWrap align=\"right\" bgColor=\"#e5ecf9\"><FONT size=\"-1\">Results");
-                streamWriterResults.WriteLine("\t\t\t\t<b>" + hits.Length() + "</b>&nbsp;&nbsp;</FONT></TD>");
+                streamWriterResults.WriteLine("\t\t\t\t<b>" + hits.TotalHits + "</b>&nbsp;&nbsp;</FONT></TD>");
                 streamWriterResults.WriteLine("\t</TR>");
                 streamWriterResults.WriteLine("</TABLE>");
                 streamWriterResults.WriteLine("<br/>");
 
                 // Each hit writes its type label, title link, highlighted summary and path.
-                for (int k = 0; k < hits.Length(); k++)
+                for (int k = 0; k < hits.TotalHits; k++)
                 {
-                    Lucene.Net.Documents.Document doc = hits.Doc(k);
-                    int id = hits.Id(k);
+                    Lucene.Net.Documents.Document doc = searcher.Doc(hits.ScoreDocs[k].Doc);
+                    int id = hits.ScoreDocs[k].Doc;
                     string title = doc.Get("title");
                     string path = doc.Get("path");
                     string data = doc.Get("text");
@@ -416,7 +416,7 @@ namespace ElleTor
                 }
                 streamWriterResults.Write("</body/></html>");
                 streamWriterResults.Close();
-                searcher.Close();
+                searcher.IndexReader.Dispose();
             }
             catch (Exception ex)
             {

@@ -1,0 +1,16 @@
+#!/bin/bash
+# The test command: builds both programs and runs the xunit tests under Mono, with the X display
+# (Mono's WinForms needs one) and the database stand-ins the tests talk to.
+set -uo pipefail
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all
+if [ -z "${DISPLAY:-}" ]; then
+    export DISPLAY=:99
+    [ -e /tmp/.X11-unix/X99 ] || { setsid Xvfb :99 -nolisten tcp >/dev/null 2>&1 & sleep 1; }
+fi
+dotnet build Oblanex.sln -nologo -v q || exit 1
+out=$(mktemp)
+dotnet test tests/Tests.csproj --no-build -nologo 2>&1 | tee "$out"
+rc=${PIPESTATUS[0]}
+sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\).*/\2 passed, \1 failed/p' "$out" | tail -1
+exit $rc

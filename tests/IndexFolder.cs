@@ -20,9 +20,9 @@ namespace Tests
 
         public static void Clear()
         {
-            if (System.IO.Directory.Exists(Path))
-                System.IO.Directory.Delete(Path, true);
             System.IO.Directory.CreateDirectory(Path);
+            foreach (string f in System.IO.Directory.GetFiles(Path))
+                File.Delete(f);
         }
 
         /// <summary>The live documents of the index, by their stored path.</summary>

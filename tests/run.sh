@@ -8,6 +8,7 @@ if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:99
     [ -e /tmp/.X11-unix/X99 ] || { setsid Xvfb :99 -nolisten tcp >/dev/null 2>&1 & sleep 1; }
 fi
+bash stubs/pgserver.sh start
 dotnet build Oblanex.sln -nologo -v q || exit 1
 out=$(mktemp)
 dotnet test tests/Tests.csproj --no-build -nologo 2>&1 | tee "$out"

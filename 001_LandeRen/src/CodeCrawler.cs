@@ -31,6 +31,7 @@ namespace LandeRen
         IndexWriter indexWriter;
         Lucene.Net.Store.Directory directory;
         IndexReader indexReader;
+        int iQueued = 0;
 
         public static CRCTool compCRC = new CRCTool();
         UserInfo ui = new UserInfo();
@@ -75,6 +76,7 @@ namespace LandeRen
             }
             finally
             {
+                while (Thread.VolatileRead(ref iQueued) > 0) Thread.Sleep(100);
                 indexWriter.ForceMerge(1);
                 indexWriter.Dispose();
                 indexReader.Dispose();
@@ -205,6 +207,7 @@ namespace LandeRen
                 data.sObjectName = path;
                 data.sData = s;
 
+                Interlocked.Increment(ref iQueued);
                 ThreadPool.QueueUserWorkItem(new WaitCallback(this.SaveFileData), data);
             }
 
@@ -308,6 +311,7 @@ namespace LandeRen
             }
             finally
             {
+                Interlocked.Decrement(ref iQueued);
                 
             }
         }

@@ -22,6 +22,7 @@ namespace LandeRen
         private IndexWriter indexWriter;
         private Lucene.Net.Store.Directory directory;
         private IndexReader indexReader;
+        private int iQueued = 0;
 
         public string sDB2DatabaseName = "";
         public string sDB2ConnectionString = "";
@@ -86,6 +87,7 @@ namespace LandeRen
             }
             finally
             {
+                    while (Thread.VolatileRead(ref iQueued) > 0) Thread.Sleep(100);
                     indexWriter.ForceMerge(1);
                 indexWriter.Dispose();
                 indexReader.Dispose();
@@ -133,6 +135,7 @@ namespace LandeRen
                             objData.sObjectType = temp_sObjectType;
                             objData.sObjectName = temp_sObjectName;
                             objData.sData = sData;
+                            Interlocked.Increment(ref iQueued);
                             ThreadPool.QueueUserWorkItem(new WaitCallback(SaveObjectData), objData);
                         }
                     }
@@ -557,6 +560,7 @@ namespace LandeRen
                     objData.sObjectType = "";
                     objData.sObjectName = sTableName;
                     objData.sData = _strToSave;
+                    Interlocked.Increment(ref iQueued);
                     ThreadPool.QueueUserWorkItem(new WaitCallback(SaveObjectData), objData);
                 }
             }
@@ -593,6 +597,7 @@ namespace LandeRen
             }
             finally
             {
+                Interlocked.Decrement(ref iQueued);
             }
         }
         //-----------------------------------

@@ -56,6 +56,7 @@ namespace LandeRen
         /// The Lucene IndexReader object.
         /// </summary>
         private IndexReader indexReader;
+        private int iQueued = 0;
 
         /// <summary>
         /// Copied from the constructor argument and used as the database part of every document
@@ -220,6 +221,7 @@ namespace LandeRen
                                 // The item is written on a pool thread through the shared
                                 // indexWriter, while table documents were written synchronously
                                 // earlier.
+                                Interlocked.Increment(ref iQueued);
                                 ThreadPool.QueueUserWorkItem(new WaitCallback(SaveObjectData), oGObjectData);
                             }
                         }
@@ -237,6 +239,7 @@ namespace LandeRen
             finally
             {
                 //  Optimize writing to the index before closing the IndexWriter object.
+                while (Thread.VolatileRead(ref iQueued) > 0) Thread.Sleep(100);
                 indexWriter.ForceMerge(1);
 
                 // Optimize merges the index segments before the writer is closed.
@@ -614,6 +617,7 @@ namespace LandeRen
             }
             finally
             {
+                Interlocked.Decrement(ref iQueued);
             }
         }
 

@@ -19,6 +19,7 @@ namespace LandeRen
 		private IndexWriter indexWriter;
 		private Lucene.Net.Store.Directory directory;
 		private IndexReader indexReader;
+		private int iQueued = 0;
 
 		public string sSQLDatabaseName="";
 		public string sSQLConnectionString="";
@@ -46,6 +47,7 @@ namespace LandeRen
 			}
 			finally
 			{
+				while (Thread.VolatileRead(ref iQueued) > 0) Thread.Sleep(100);
 				indexWriter.ForceMerge(1);
 				indexWriter.Dispose();
 				indexReader.Dispose();
@@ -269,6 +271,7 @@ namespace LandeRen
 									oData.sObjectType="PROCEDURE";
 									oData.sObjectName=sProcName;
 									oData.sData=sProcData;
+									Interlocked.Increment(ref iQueued);
 									ThreadPool.QueueUserWorkItem(new WaitCallback(SaveProcData),oData);
 								}
 							}
@@ -312,6 +315,7 @@ namespace LandeRen
 									oData.sObjectType="TRIGGER";
 									oData.sObjectName=sTriggerName;
 									oData.sData=sTriggerData;
+									Interlocked.Increment(ref iQueued);
 									ThreadPool.QueueUserWorkItem(new WaitCallback(SaveTriggerData),oData);
 								}
 							}
@@ -352,6 +356,7 @@ namespace LandeRen
 			}
 			finally
 			{
+				Interlocked.Decrement(ref iQueued);
 
 			}
 		}
@@ -381,6 +386,7 @@ namespace LandeRen
 			}
 			finally
 			{
+				Interlocked.Decrement(ref iQueued);
 
 			}
 		}

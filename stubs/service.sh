@@ -4,12 +4,17 @@
 #   service.sh install [LandeRen.exe]  records the exe where Windows keeps it (HKLM\SYSTEM\
 #                                      CurrentControlSet\Services\ObdaLor, value ImagePath)
 #   service.sh start [LandeRen.exe]    runs it under mono-service, as Windows runs a service
-#   service.sh stop                    stops it
-# start runs the service in a private mount namespace, with an X display (Mono's WinForms needs
-# one), through a link to Mono's mono-service.exe beside LandeRen.exe, so that, as on Windows,
-# Application.ExecutablePath lies in the service's folder (settings.xml and LandeRen.log). Once Mono has started (its pid is in the lock file), every mount below / that is no
-# disk file system (nodev in /proc/filesystems: proc, sysfs, tmpfs, cgroup ...) is unmounted
-# there, so the walk from / sees the disks' files only, as on a Windows drive.
+#   service.sh stop                    stops it (OnStop), ending the process if it lingers
+# start runs the service as on a Windows machine, whose drive holds only its disk's files: in a
+# private mount namespace it sees / through an overlay of the root file system alone, with the
+# disk file systems mounted below / bound in and none of the others (nodev in /proc/filesystems:
+# proc, sysfs, tmpfs, cgroup ...); the exe's folder, /tmp (lock file, X socket), the index
+# folder and Mono's registry are bound in too. Mono gets /proc and /dev while it starts (it
+# checks /proc/self/maps then); once it runs (its pid is in the lock file) they are unmounted and
+# the links to folders are removed from the overlay, since Mono's GetDirectories follows links
+# and a Windows drive has none. An X display is set (Mono's WinForms needs one), and the host exe
+# is a link to Mono's mono-service.exe beside LandeRen.exe, so that, as on Windows,
+# Application.ExecutablePath lies in the service's folder (settings.xml, LandeRen.log).
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 exe=$(readlink -f "${2:-$here/LandeRen.exe}")
@@ -30,21 +35,32 @@ start)
     export MONO_IOMAP=all
     cd "$(dirname "$exe")"
     ln -sf /usr/lib/mono/4.5/mono-service.exe mono-service.exe
+    mkdir -p /usr/share/OblanexDB
     setsid unshare -m --propagation private bash -c '
-        nodev=$(awk "\$1 == \"nodev\" {print \$2}" /proc/filesystems)
-        mounts=$(awk -v nodev=" $(echo $nodev) " "\$2 != \"/\" && index(nodev, \" \" \$3 \" \") {print \$2}" /proc/self/mounts | sort -r)
-        mono mono-service.exe -l:'$lock' -n:'$name' "'"$exe"'" &
+        nodev=" $(awk "\$1 == \"nodev\" {print \$2}" /proc/filesystems | tr "\n" " ") "
+        disks=$(awk -v nodev="$nodev" "\$2 != \"/\" && !index(nodev, \" \" \$3 \" \") {print \$2}" /proc/self/mounts)
+        d=$(mktemp -d) && mount -t tmpfs tmpfs $d && mkdir $d/u $d/w $d/m
+        mount -t overlay overlay -o lowerdir=/,upperdir=$d/u,workdir=$d/w $d/m
+        (cd $d/m && find . -xdev -type l -xtype d -print0 > $d/links)
+        for p in $disks "'"$PWD"'" /tmp /usr/share/OblanexDB /etc/mono/registry; do
+            [ -e $d/m$p ] || { [ -d $p ] && mkdir -p $d/m$p || touch $d/m$p; }
+            mount --bind $p $d/m$p
+        done
+        mount -t proc proc $d/m/proc && mount --rbind /dev $d/m/dev
+        chroot $d/m bash -c "cd \"'"$PWD"'\" && exec mono mono-service.exe -l:'$lock' -n:'$name' \"'"$exe"'\"" &
         while [ ! -s '$lock' ] && kill -0 $! 2>/dev/null; do sleep 0.05; done
-        for m in $mounts; do umount -l "$m" 2>/dev/null || true; done
+        umount -l $d/m/proc $d/m/dev
+        (cd $d/m && xargs -0 rm -f < $d/links)
         wait' >/dev/null 2>&1 < /dev/null &
-    for i in $(seq 100); do running && exit 0; sleep 0.1; done
+    for i in $(seq 300); do running && exit 0; sleep 0.1; done
     echo "$name did not start" >&2; exit 1
     ;;
 stop)
     running || exit 0
-    kill "$(cat $lock)"
-    for i in $(seq 100); do running || { rm -f $lock; exit 0; }; sleep 0.1; done
-    echo "$name did not stop" >&2; exit 1
+    pid=$(cat $lock)
+    kill $pid
+    for i in $(seq 100); do kill -0 $pid 2>/dev/null || { rm -f $lock; exit 0; }; sleep 0.1; done
+    kill -9 $pid && rm -f $lock
     ;;
 *)
     echo "usage: $0 install|start|stop [LandeRen.exe]" >&2; exit 2

@@ -71,6 +71,19 @@ namespace Tests
         }
 
         [Fact]
+        public void EveryQueuedDocumentIsInTheIndexWhenTheCrawlEnds()
+        {
+            // Many real scripts, saved by concurrent pool threads while the walk ends.
+            string[] scripts = Directory.GetFiles("/usr/share/postgresql", "*.sql", SearchOption.AllDirectories);
+            for (int i = 0; i < scripts.Length; i++)
+                File.Copy(scripts[i], Path.Combine(root, "a", i + ".sql"));
+
+            Crawl(root);
+
+            Assert.Equal(scripts.Length + 2, IndexFolder.Documents().Count);
+        }
+
+        [Fact]
         public void AnUnreadableFileIsLoggedAndTheWalkGoesOn()
         {
             string broken = Path.Combine(root, "a", "broken.sql");

@@ -104,7 +104,7 @@ namespace ElleTor
         {
             StringBuilder className = new StringBuilder(256);
             GetWindowModuleFileName(hWnd, className, className.Capacity);
-            if (className.ToString().ToUpper().IndexOf("GPLEXMONITOR") > -1)
+            if (className.ToString().ToUpper().IndexOf("ELLETOR") > -1)
             {
                 m_notifyWindow = hWnd;
                 m_foundNotifyWindow = true;

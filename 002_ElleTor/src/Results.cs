@@ -45,7 +45,7 @@ namespace ElleTor
 
         /// <summary>
         /// Page the browser loads when the form loads, and reloads after any navigation to a URL
-        /// without "oblanex". The caller must set it before the form is shown.
+        /// without "gplexresults". The caller must set it before the form is shown.
         /// </summary>
         public string sUrlResults = "";
 
@@ -500,13 +500,13 @@ namespace ElleTor
 
 
         /// <summary>
-        /// Keeps the browser on the results page: when a navigation ends at a URL without "oblanex",
-        /// sUrlResults is loaded again.
+        /// Keeps the browser on the results page: when a navigation ends at a URL without
+        /// "gplexresults", sUrlResults is loaded again.
         /// </summary>
         private void axWebBrowser1_NavigateComplete2(object sender, AxSHDocVw.DWebBrowserEvents2_NavigateComplete2Event e)
         {
 
-            if (e.uRL.ToString().IndexOf("oblanex") < 0)
+            if (e.uRL.ToString().IndexOf("gplexresults") < 0)
             {
 
                 axWebBrowser1.Navigate(sUrlResults);

@@ -5,6 +5,7 @@
 // the handler returns false, follows the href as IE's default action does.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Runtime.InteropServices;
@@ -71,16 +72,20 @@ namespace AxSHDocVw
         /// <summary>A new document object for each page, as IE gives.</summary>
         public object Document { get; private set; }
 
-        private readonly LinkLabel view = new LinkLabel();
+        private readonly RichTextBox view = new RichTextBox();
+        /// <summary>The shown page's links: start and length in the view's text, and markup.</summary>
+        private readonly List<Tuple<int, int, string>> links = new List<Tuple<int, int, string>>();
         private readonly ConnectionPoints ocx = new ConnectionPoints();
         private string sUrl;
         private int iNavigation;
 
         public AxWebBrowser()
         {
-            AutoScroll = true;
-            view.AutoSize = true;
-            view.LinkClicked += view_LinkClicked;
+            view.ReadOnly = true;
+            view.BorderStyle = BorderStyle.None;
+            view.BackColor = System.Drawing.SystemColors.Window;
+            view.Dock = DockStyle.Fill;
+            view.MouseUp += view_MouseUp;
             view.MouseEnter += (s, e) => ((Page)Document)?.Over();
             Controls.Add(view);
         }
@@ -107,9 +112,8 @@ namespace AxSHDocVw
             {
                 sHtml = "The page cannot be displayed: " + WebUtility.HtmlEncode(ex.Message);
             }
-            Page page = new Page();
-            Show(sHtml, page);
-            Document = page;
+            Show(sHtml);
+            Document = new Page();
             NavigateComplete2?.Invoke(this, new DWebBrowserEvents2_NavigateComplete2Event(this, url));
             if (iThis == iNavigation)
                 DocumentComplete?.Invoke(this, new DWebBrowserEvents2_DocumentCompleteEvent(this, url));
@@ -120,10 +124,10 @@ namespace AxSHDocVw
         /// one space, br and the ends of p/tr/table/div start a new line, other tags are dropped,
         /// entities are decoded.
         /// </summary>
-        private void Show(string sHtml, Page page)
+        private void Show(string sHtml)
         {
             StringBuilder sb = new StringBuilder();
-            view.Links.Clear();
+            links.Clear();
             int iLinkText = -1, iLinkMarkup = 0;
             string sStartTag = null;
             sHtml = Regex.Replace(sHtml, @"<head>.*?</head>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
@@ -138,7 +142,7 @@ namespace AxSHDocVw
                 }
                 else if (sTag == "br" || m.Groups[1].Length > 0 && Regex.IsMatch(sTag, "^(p|tr|table|div)$"))
                 {
-                    if (!sb.ToString().EndsWith("\n\n")) sb.Append('\n');
+                    if (sb.Length < 2 || sb[sb.Length - 2] != '\n' || !bLineStart) sb.Append('\n');
                 }
                 else if (sTag == "a" && m.Groups[1].Length == 0)
                 {
@@ -149,17 +153,27 @@ namespace AxSHDocVw
                 }
                 else if (sTag == "a" && sStartTag != null)
                 {
-                    view.Links.Add(iLinkText, sb.Length - iLinkText, sStartTag + sHtml.Substring(iLinkMarkup, m.Index - iLinkMarkup) + m.Value);
+                    links.Add(Tuple.Create(iLinkText, sb.Length - iLinkText, sStartTag + sHtml.Substring(iLinkMarkup, m.Index - iLinkMarkup) + m.Value));
                     sStartTag = null;
                 }
             }
             view.Text = sb.ToString();
-            view.MaximumSize = new System.Drawing.Size(Math.Max(ClientSize.Width - 20, 100), 0);
+            foreach (Tuple<int, int, string> link in links)
+            {
+                view.Select(link.Item1, link.Item2);
+                view.SelectionColor = System.Drawing.Color.Blue;
+                view.SelectionFont = new System.Drawing.Font(view.Font, System.Drawing.FontStyle.Underline);
+            }
+            view.Select(0, 0);
         }
 
-        private void view_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void view_MouseUp(object sender, MouseEventArgs e)
         {
-            string sMarkup = (string)e.Link.LinkData;
+            int i = view.GetCharIndexFromPosition(e.Location);
+            Tuple<int, int, string> link = links.Find(l => l.Item1 <= i && i < l.Item1 + l.Item2);
+            if (e.Button != MouseButtons.Left || view.SelectionLength > 0 || link == null)
+                return;
+            string sMarkup = link.Item3;
             if (!((Page)Document).Click(sMarkup))
                 return;
             // The default action, after the click has been handled: follow the href.

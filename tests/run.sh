@@ -10,6 +10,7 @@ if [ -z "${DISPLAY:-}" ]; then
 fi
 bash stubs/pgserver.sh start
 dotnet build Oblanex.sln -nologo -v q || exit 1
+bash stubs/tds/tds.sh start || exit 1
 out=$(mktemp)
 dotnet test tests/Tests.csproj --no-build -nologo 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}

@@ -1,23 +1,57 @@
-// Stand-in for IBM.Data.DB2, IBM's DB2 client, which needs IBM's native library: members the
-// crawler and Crawl Setup call.
+// Stand-in for IBM.Data.DB2, IBM's DB2 client, which needs IBM's native library: the members the
+// crawler and Crawl Setup call, handing on to PostgreSQL (stubs/pgserver.sh) through Npgsql. The
+// DB2 catalog the crawler reads is schema syscat of that database (stubs/catalog-db2.sql).
 using System;
 using System.Collections;
 using System.Data;
+using System.Text;
+using Npgsql;
 
 namespace IBM.Data.DB2
 {
     public class DB2Exception : Exception
     {
         public DB2Exception(string message, Exception inner) : base(message, inner) { }
+
+        internal static T Try<T>(Func<T> call)
+        {
+            try { return call(); }
+            catch (Exception e) when (e is NpgsqlException || e is InvalidOperationException) { throw new DB2Exception(e.Message, e); }
+        }
     }
 
     public class DB2Connection : IDisposable
     {
-        public DB2Connection(string connectionString) { }
-        public ConnectionState State { get; private set; }
-        public void Open() { throw new DB2Exception("no DB2 server", null); }
-        public void Close() { State = ConnectionState.Closed; }
-        public void Dispose() { Close(); }
+        internal readonly NpgsqlConnection Pg = new NpgsqlConnection();
+
+        /// <summary>"Server=host:port;Database=...;UID=...;PWD=..."</summary>
+        public DB2Connection(string connectionString)
+        {
+            var pg = new NpgsqlConnectionStringBuilder();
+            foreach (string part in connectionString.Split(';'))
+            {
+                int eq = part.IndexOf('=');
+                if (eq < 0) continue;
+                string value = part.Substring(eq + 1).Trim();
+                switch (part.Substring(0, eq).Trim().ToUpperInvariant())
+                {
+                    case "SERVER":
+                        string[] hostPort = value.Split(':');
+                        pg.Host = hostPort[0];
+                        if (hostPort.Length > 1 && hostPort[1] != "") pg.Port = int.Parse(hostPort[1]);
+                        break;
+                    case "DATABASE": pg.Database = value; break;
+                    case "UID": pg.Username = value; break;
+                    case "PWD": pg.Password = value; break;
+                }
+            }
+            Pg.ConnectionString = pg.ConnectionString;
+        }
+
+        public ConnectionState State { get { return Pg.State; } }
+        public void Open() { DB2Exception.Try(() => { Pg.Open(); return 0; }); }
+        public void Close() { Pg.Close(); }
+        public void Dispose() { Pg.Dispose(); }
     }
 
     public class DB2Parameter
@@ -37,21 +71,46 @@ namespace IBM.Data.DB2
         public DB2Connection Connection { get; set; }
         public string CommandText { get; set; }
         public DB2ParameterCollection Parameters { get; } = new DB2ParameterCollection();
-        public DB2DataReader ExecuteReader() { throw new DB2Exception("no DB2 server", null); }
+
+        public DB2DataReader ExecuteReader()
+        {
+            return new DB2DataReader(DB2Exception.Try(() => Bind(CommandText, Parameters, Connection.Pg).ExecuteReader()));
+        }
+
+        /// <summary>The command with each ? marker outside quotes bound, in order, to the next parameter.</summary>
+        internal static NpgsqlCommand Bind(string sql, IList parameters, NpgsqlConnection connection)
+        {
+            var cmd = new NpgsqlCommand { Connection = connection };
+            var text = new StringBuilder();
+            bool quoted = false;
+            foreach (char c in sql)
+            {
+                if (c == '\'') quoted = !quoted;
+                if (c != '?' || quoted) { text.Append(c); continue; }
+                var p = (DB2Parameter)parameters[cmd.Parameters.Count];
+                text.Append("@p").Append(cmd.Parameters.Count);
+                cmd.Parameters.AddWithValue("p" + cmd.Parameters.Count, p.Value ?? DBNull.Value);
+            }
+            cmd.CommandText = text.ToString();
+            return cmd;
+        }
     }
 
     public class DB2DataReader
     {
-        public bool HasRows { get { return false; } }
-        public bool Read() { return false; }
-        public object GetValue(int i) { return null; }
-        public void Close() { }
+        readonly NpgsqlDataReader reader;
+        internal DB2DataReader(NpgsqlDataReader reader) { this.reader = reader; }
+        public bool HasRows { get { return reader.HasRows; } }
+        public bool Read() { return DB2Exception.Try(() => reader.Read()); }
+        public object GetValue(int i) { return reader.GetValue(i); }
+        public void Close() { reader.Close(); }
     }
 
     public class DB2DataAdapter : IDisposable
     {
-        public DB2DataAdapter(string sql, DB2Connection connection) { }
-        public int Fill(DataSet dataSet, string srcTable) { throw new DB2Exception("no DB2 server", null); }
-        public void Dispose() { }
+        readonly NpgsqlDataAdapter adapter;
+        public DB2DataAdapter(string sql, DB2Connection connection) { adapter = new NpgsqlDataAdapter(sql, connection.Pg); }
+        public int Fill(DataSet dataSet, string srcTable) { return DB2Exception.Try(() => adapter.Fill(dataSet, srcTable)); }
+        public void Dispose() { adapter.Dispose(); }
     }
 }

@@ -19,7 +19,7 @@ WITH s AS (SELECT oid, nspname FROM pg_namespace
 ext AS (SELECT objid FROM pg_depend WHERE deptype = 'e')
 SELECT c.relname::text AS name, c.oid::int AS id, CASE WHEN c.relkind IN ('r', 'p') THEN 'U' ELSE 'V' END AS type, 1 AS status
 FROM pg_class c JOIN s ON s.oid = c.relnamespace
-WHERE c.relkind IN ('r', 'p', 'v', 'm') AND s.nspname <> 'dbo' AND c.oid NOT IN (SELECT objid FROM ext)
+WHERE c.relkind IN ('r', 'p', 'v', 'm') AND s.nspname NOT IN ('dbo', 'syscat', 'sys') AND c.oid NOT IN (SELECT objid FROM ext)
 UNION ALL
 SELECT p.proname::text, p.oid::int, 'P', CASE WHEN s.nspname = 'dbo' THEN -2147483648 ELSE 1 END
 FROM pg_proc p JOIN s ON s.oid = p.pronamespace

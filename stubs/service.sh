@@ -50,6 +50,7 @@ start)
         chroot $d/m bash -c "cd \"'"$PWD"'\" && exec mono mono-service.exe -l:'$lock' -n:'$name' \"'"$exe"'\"" &
         while [ ! -s '$lock' ] && kill -0 $! 2>/dev/null; do sleep 0.05; done
         umount -l $d/m/proc $d/m/dev
+        mknod -m 666 $d/m/dev/random c 1 8 && mknod -m 666 $d/m/dev/urandom c 1 9  # the random source (crypto, sign-ins)
         (cd $d/m && xargs -0 rm -f < $d/links)
         wait' >/dev/null 2>&1 < /dev/null &
     for i in $(seq 300); do running && exit 0; sleep 0.1; done

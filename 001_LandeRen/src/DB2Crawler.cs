@@ -120,7 +120,7 @@ namespace LandeRen
                         }
                         temp_sObjectType = "";
                         temp_sObjectName = "";
-                        temp_sObjectType = drObjects.ItemArray.GetValue(0).ToString();
+                        temp_sObjectType = sTableName.Substring(3, sTableName.Length - 4).ToUpper(); // "DB2Views" -> "VIEW"
                         temp_sObjectName = drObjects.ItemArray.GetValue(1).ToString();
                         sData = GetDB2ObjectData(temp_sObjectType, temp_sObjectName);
                         bData = Encoding.ASCII.GetBytes(sData);
@@ -557,7 +557,7 @@ namespace LandeRen
                     GObjectData objData = new GObjectData();
                     objData.sDatabaseType = "TABLE";
                     objData.sDatabaseName = sDBName;
-                    objData.sObjectType = "";
+                    objData.sObjectType = "TABLE";
                     objData.sObjectName = sTableName;
                     objData.sData = _strToSave;
                     Interlocked.Increment(ref iQueued);

@@ -1,13 +1,11 @@
 extern alias elletor;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using LandeRen;
-using Npgsql;
 using Xunit;
 
 namespace Tests
@@ -20,7 +18,6 @@ namespace Tests
     public class DB2OracleTests
     {
         const string User = "db_crawler", Password = "pg-pw";
-        static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
         static readonly Lazy<bool> Databases = new Lazy<bool>(MakeDatabases);
 
         public DB2OracleTests()
@@ -31,10 +28,10 @@ namespace Tests
 
         static bool MakeDatabases()
         {
-            PgServer("login " + User + " " + Password);
+            Postgres.Script("login " + User + " " + Password);
             Sql("postgres", "DROP DATABASE IF EXISTS pg_shop WITH (FORCE)", "DROP DATABASE IF EXISTS pg_empty WITH (FORCE)", "CREATE DATABASE pg_shop", "CREATE DATABASE pg_empty");
-            PgServer("catalog pg_shop");
-            PgServer("catalog pg_empty");
+            Postgres.Script("catalog pg_shop");
+            Postgres.Script("catalog pg_empty");
             Sql("pg_shop",
                 "CREATE TABLE pg_customer (id int PRIMARY KEY, name varchar(40))",
                 "CREATE TABLE pg_order (id int, customer int, total numeric)",
@@ -44,20 +41,7 @@ namespace Tests
             return true;
         }
 
-        static void PgServer(string args)
-        {
-            Process.Start(new ProcessStartInfo("bash", "stubs/pgserver.sh " + args) { WorkingDirectory = Root, UseShellExecute = false }).WaitForExit();
-        }
-
-        static void Sql(string db, params string[] statements)
-        {
-            using (var cn = new NpgsqlConnection("Host=127.0.0.1;Username=" + User + ";Password=" + Password + ";Database=" + db))
-            {
-                cn.Open();
-                foreach (string s in statements)
-                    new NpgsqlCommand(s, cn).ExecuteNonQuery();
-            }
-        }
+        static void Sql(string db, params string[] statements) { Postgres.Sql(User, Password, db, statements); }
 
         // The crawls as LandeRen.GetSettings builds them from a DB2 or an Oracle entry.
         static Dictionary<string, Lucene.Net.Documents.Document> Crawl(string kind, string database, string password)
@@ -114,7 +98,7 @@ namespace Tests
         {
             // Crawl Setup reads settings.xml beside the running exe (here the test host)
             string settings = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "settings.xml");
-            if (!File.Exists(settings)) File.Copy(Path.Combine(Root, "settings.xml"), settings);
+            if (!File.Exists(settings)) File.Copy(Path.Combine(Postgres.Root, "settings.xml"), settings);
             var form = new elletor::ElleTor.frmPreferences();
             Func<string, Control> field = name => (Control)typeof(elletor::ElleTor.frmPreferences).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             form.Show();

@@ -1,7 +1,6 @@
 extern alias elletor;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -20,7 +19,6 @@ namespace Tests
     public class SqlServerTests
     {
         const string User = "tds_crawler", Password = "tds-pw";
-        static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".."));
         static readonly Lazy<bool> Databases = new Lazy<bool>(MakeDatabases);
 
         public SqlServerTests()
@@ -31,9 +29,9 @@ namespace Tests
 
         static bool MakeDatabases()
         {
-            Process.Start(new ProcessStartInfo("bash", "stubs/pgserver.sh login " + User + " " + Password) { WorkingDirectory = Root, UseShellExecute = false }).WaitForExit();
+            Postgres.Script("login " + User + " " + Password);
             Sql("postgres", "DROP DATABASE IF EXISTS tds_shop WITH (FORCE)", "DROP DATABASE IF EXISTS tds_closed WITH (FORCE)", "CREATE DATABASE tds_shop", "CREATE DATABASE tds_closed");
-            Process.Start(new ProcessStartInfo("bash", "stubs/pgserver.sh catalog tds_shop") { WorkingDirectory = Root, UseShellExecute = false }).WaitForExit();
+            Postgres.Script("catalog tds_shop");
             Sql("tds_shop",
                 "CREATE TABLE tds_customer (id int PRIMARY KEY, name varchar(40) NOT NULL)",
                 "CREATE TABLE tds_order (id int, customer int, total numeric)",
@@ -46,15 +44,7 @@ namespace Tests
             return true;
         }
 
-        static void Sql(string db, params string[] statements)
-        {
-            using (var cn = new NpgsqlConnection("Host=127.0.0.1;Username=" + User + ";Password=" + Password + ";Database=" + db))
-            {
-                cn.Open();
-                foreach (string s in statements)
-                    new NpgsqlCommand(s, cn).ExecuteNonQuery();
-            }
-        }
+        static void Sql(string db, params string[] statements) { Postgres.Sql(User, Password, db, statements); }
 
         // The connection string LandeRen.GetSettings builds for a SQL Server entry.
         static string Conn(string password)
@@ -102,7 +92,7 @@ namespace Tests
         {
             // Crawl Setup reads settings.xml beside the running exe (here the test host)
             string settings = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "settings.xml");
-            if (!File.Exists(settings)) File.Copy(Path.Combine(Root, "settings.xml"), settings);
+            if (!File.Exists(settings)) File.Copy(Path.Combine(Postgres.Root, "settings.xml"), settings);
             var form = new elletor::ElleTor.frmPreferences();
             Func<string, object> field = name => typeof(elletor::ElleTor.frmPreferences).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
             form.Show();

@@ -200,7 +200,7 @@ namespace Tests
         [Fact]
         public void HelpShowsTheCodesMessageWhereNoOpenerCanOpenTheUrl()
         {
-            // Mono 6.8 opens no URL by Process.Start, even with xdg-open installed (mono/mono#19836)
+            // Mono 6.8 opens no URL by Process.Start, even with xdg-open installed
             Tray tray = Start(out _);
             Assert.StartsWith("Could not Launch Help Page.\nHelp us improve report this bug to bugs@product.example", Click(tray, "miHelp").Single());
         }

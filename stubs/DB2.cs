@@ -13,11 +13,7 @@ namespace IBM.Data.DB2
     {
         public DB2Exception(string message, Exception inner) : base(message, inner) { }
 
-        internal static T Try<T>(Func<T> call)
-        {
-            try { return call(); }
-            catch (Exception e) when (e is NpgsqlException || e is InvalidOperationException) { throw new DB2Exception(e.Message, e); }
-        }
+        internal static T Try<T>(Func<T> call) { return Stubs.PgLink.Try(call, (m, e) => new DB2Exception(m, e)); }
     }
 
     public class DB2Connection : IDisposable
@@ -27,25 +23,7 @@ namespace IBM.Data.DB2
         /// <summary>"Server=host:port;Database=...;UID=...;PWD=..."</summary>
         public DB2Connection(string connectionString)
         {
-            var pg = new NpgsqlConnectionStringBuilder();
-            foreach (string part in connectionString.Split(';'))
-            {
-                int eq = part.IndexOf('=');
-                if (eq < 0) continue;
-                string value = part.Substring(eq + 1).Trim();
-                switch (part.Substring(0, eq).Trim().ToUpperInvariant())
-                {
-                    case "SERVER":
-                        string[] hostPort = value.Split(':');
-                        pg.Host = hostPort[0];
-                        if (hostPort.Length > 1 && hostPort[1] != "") pg.Port = int.Parse(hostPort[1]);
-                        break;
-                    case "DATABASE": pg.Database = value; break;
-                    case "UID": pg.Username = value; break;
-                    case "PWD": pg.Password = value; break;
-                }
-            }
-            Pg.ConnectionString = pg.ConnectionString;
+            Pg.ConnectionString = Stubs.PgLink.ConnectionString(connectionString, "Server", "Database", "UID", "PWD");
         }
 
         public ConnectionState State { get { return Pg.State; } }

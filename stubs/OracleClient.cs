@@ -13,11 +13,7 @@ namespace System.Data.OracleClient
     {
         public OracleException(string message, Exception inner) : base(message, inner) { }
 
-        internal static T Try<T>(Func<T> call)
-        {
-            try { return call(); }
-            catch (Exception e) when (e is NpgsqlException || e is InvalidOperationException) { throw new OracleException(e.Message, e); }
-        }
+        internal static T Try<T>(Func<T> call) { return Stubs.PgLink.Try(call, (m, e) => new OracleException(m, e)); }
     }
 
     public class OracleConnection : IDisposable
@@ -27,26 +23,7 @@ namespace System.Data.OracleClient
         /// <summary>"data source=host[:port]/database;user id=...;password=..."</summary>
         public OracleConnection(string connectionString)
         {
-            var pg = new NpgsqlConnectionStringBuilder();
-            foreach (string part in connectionString.Split(';'))
-            {
-                int eq = part.IndexOf('=');
-                if (eq < 0) continue;
-                string value = part.Substring(eq + 1).Trim();
-                switch (part.Substring(0, eq).Trim().ToLowerInvariant())
-                {
-                    case "data source":
-                        string[] hostDb = value.Split(new[] { '/' }, 2);
-                        string[] hostPort = hostDb[0].Split(':');
-                        pg.Host = hostPort[0];
-                        if (hostPort.Length > 1 && hostPort[1] != "") pg.Port = int.Parse(hostPort[1]);
-                        if (hostDb.Length > 1) pg.Database = hostDb[1];
-                        break;
-                    case "user id": pg.Username = value; break;
-                    case "password": pg.Password = value; break;
-                }
-            }
-            Pg.ConnectionString = pg.ConnectionString;
+            Pg.ConnectionString = Stubs.PgLink.ConnectionString(connectionString, "data source", null, "user id", "password");
         }
 
         public ConnectionState State { get { return Pg.State; } }

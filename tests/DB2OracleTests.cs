@@ -1,10 +1,6 @@
-extern alias elletor;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using LandeRen;
 using Xunit;
 
@@ -96,28 +92,8 @@ namespace Tests
         [InlineData(1, "127.0.0.1/pg_shop", null, "wrong", "28P01: password authentication failed for user \"db_crawler\"")]
         public void TestConnectionShowsSuccessOrTheServersErrorAndEnablesSaveOnlyOnSuccess(int node, string server, string port, string password, string message)
         {
-            // Crawl Setup reads settings.xml beside the running exe (here the test host)
-            string settings = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "settings.xml");
-            if (!File.Exists(settings)) File.Copy(Path.Combine(Postgres.Root, "settings.xml"), settings);
-            var form = new elletor::ElleTor.frmPreferences();
-            Func<string, Control> field = name => (Control)typeof(elletor::ElleTor.frmPreferences).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-            form.Show();
-            TreeView tree = (TreeView)field("treeView1");
-            tree.SelectedNode = tree.Nodes[node];
-            if (port == null)
-                field("cbTNSEntries").Text = server;
-            else
-            {
-                field("tbServer").Text = server;
-                field("tbPort").Text = port;
-                field("tbDataSource").Text = "pg_shop";
-            }
-            field("tbUserId").Text = User;
-            field("tbPassword").Text = password;
-
-            var texts = Ui.MessageBoxes(() => ((Button)field("btnTestConnection")).PerformClick());
-            bool saveEnabled = field("btnAdd").Enabled;
-            form.Close();
+            string[] entry = port == null ? new[] { "cbTNSEntries=" + server } : new[] { "tbServer=" + server, "tbPort=" + port, "tbDataSource=pg_shop" };
+            var texts = Ui.TestConnection(node, out bool saveEnabled, entry.Concat(new[] { "tbUserId=" + User, "tbPassword=" + password }).ToArray());
 
             Assert.StartsWith(message, Assert.Single(texts));
             Assert.Equal(message == "Connected successfully.", saveEnabled);

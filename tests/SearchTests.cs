@@ -60,11 +60,6 @@ namespace Tests
             }
         }
 
-        private static T Member<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
-        }
-
         /// <summary>
         /// Types the query in the search box and presses Go; when the results window opens,
         /// inResults runs in it and the window is closed. Returns the message boxes shown.
@@ -73,7 +68,7 @@ namespace Tests
         {
             var search = new elletor::ElleTor.SearchForm();
             search.Show();
-            Member<TextBox>(search, "textBoxQuery").Text = query;
+            Ui.Field<TextBox>(search, "textBoxQuery").Text = query;
             Exception error = null;
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
@@ -85,7 +80,7 @@ namespace Tests
                 catch (Exception ex) { error = ex; }
                 results.Close();
             };
-            List<string> boxes = Ui.MessageBoxes(() => { timer.Start(); Member<Button>(search, "button1").PerformClick(); });
+            List<string> boxes = Ui.MessageBoxes(() => { timer.Start(); Ui.Field<Button>(search, "button1").PerformClick(); });
             timer.Dispose();
             search.Dispose();
             if (error != null) throw new Exception("in the results window", error);
@@ -121,7 +116,7 @@ namespace Tests
 
             Assert.Empty(Search("widget", results =>
             {
-                page = File.ReadAllText(Member<string>(results, "sUrlResults"));
+                page = File.ReadAllText(Ui.Field<string>(results, "sUrlResults"));
                 shown = View(results).Text;
                 data = ClickTitle(results, "GetWidgets");
                 file = ClickTitle(results, Path.GetFileName(cppFile));
@@ -151,7 +146,7 @@ namespace Tests
 
             Search("\"every widget\"", results =>
             {
-                page = File.ReadAllText(Member<string>(results, "sUrlResults"));
+                page = File.ReadAllText(Ui.Field<string>(results, "sUrlResults"));
                 data = ClickTitle(results, "GetWidgets");
             });
 

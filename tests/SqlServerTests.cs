@@ -1,10 +1,6 @@
-extern alias elletor;
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Windows.Forms;
 using LandeRen;
 using Npgsql;
 using Xunit;
@@ -90,20 +86,7 @@ namespace Tests
         [InlineData("127.0.0.1,1", Password, "Snix_Connect (provider: SNI_PN7, error: 40 - SNI_ERROR_40)")] // no server on the port
         public void TestConnectionShowsSuccessOrTheServersError(string dataSource, string password, string message)
         {
-            // Crawl Setup reads settings.xml beside the running exe (here the test host)
-            string settings = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "settings.xml");
-            if (!File.Exists(settings)) File.Copy(Path.Combine(Postgres.Root, "settings.xml"), settings);
-            var form = new elletor::ElleTor.frmPreferences();
-            Func<string, object> field = name => typeof(elletor::ElleTor.frmPreferences).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-            form.Show();
-            TreeView tree = (TreeView)field("treeView1");
-            tree.SelectedNode = tree.Nodes[0];
-            ((TextBox)field("tbDataSource")).Text = dataSource;
-            ((TextBox)field("tbUserId")).Text = User;
-            ((TextBox)field("tbPassword")).Text = password;
-
-            var texts = Ui.MessageBoxes(() => ((Button)field("btnTestConnection")).PerformClick());
-            form.Close();
+            var texts = Ui.TestConnection(0, out _, "tbDataSource=" + dataSource, "tbUserId=" + User, "tbPassword=" + password);
 
             Assert.StartsWith(message, Assert.Single(texts)); // Mono's SqlException gives its message twice, a line apart
         }

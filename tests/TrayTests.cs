@@ -44,11 +44,9 @@ namespace Tests
             reg["RunOnce"] = runOnce ?? "";
         }
 
-        static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+        static List<string> Click(object owner, string item) => Ui.MessageBoxes(() => Ui.Field<MenuItem>(owner, item).PerformClick());
 
-        static List<string> Click(object owner, string item) => Ui.MessageBoxes(() => Field<MenuItem>(owner, item).PerformClick());
-
-        static List<string> Press(object owner, string button) => Ui.MessageBoxes(() => Field<Button>(owner, button).PerformClick());
+        static List<string> Press(object owner, string button) => Ui.MessageBoxes(() => Ui.Field<Button>(owner, button).PerformClick());
 
         Tray Start(out List<string> boxes)
         {
@@ -68,13 +66,13 @@ namespace Tests
         /// passed Test Connection leaves them (a File entry enables them itself).</summary>
         static void Enter(elletor::ElleTor.frmPreferences form, TreeNode node, params string[] fields)
         {
-            Field<TreeView>(form, "treeView1").SelectedNode = node;
+            Ui.Field<TreeView>(form, "treeView1").SelectedNode = node;
             foreach (string f in fields)
             {
-                Control c = Field<Control>(form, f.Split('=')[0]);
+                Control c = Ui.Field<Control>(form, f.Split('=')[0]);
                 if (c is CheckBox box) box.Checked = true; else c.Text = f.Substring(f.IndexOf('=') + 1);
             }
-            Field<Button>(form, "btnAdd").Enabled = Field<Button>(form, "btnReplace").Enabled = true;
+            Ui.Field<Button>(form, "btnAdd").Enabled = Ui.Field<Button>(form, "btnReplace").Enabled = true;
         }
 
         /// <summary>settings.xml as the service reads it, after checking no password is in plain text.</summary>
@@ -101,7 +99,7 @@ namespace Tests
             tray.GetType().GetMethod("ElleTorNotifyIcon_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tray, new object[] { null, EventArgs.Empty });
             var form = elletor::ElleTor.Startup.optionsForm; // before Setup has run once, the icon opens Crawl Setup
             Assert.Equal("yes", reg["RunOnce"]);
-            TreeNodeCollection nodes = Field<TreeView>(form, "treeView1").Nodes;
+            TreeNodeCollection nodes = Ui.Field<TreeView>(form, "treeView1").Nodes;
 
             Enter(form, nodes[0], "tbDataSource=sqlhost", "tbUserId=sa", "tbPassword=sql-pw");
             Press(form, "btnAdd");
@@ -121,7 +119,7 @@ namespace Tests
 
             // selecting an entry shows it (SelectRadioType stays empty) and Replace saves the edit
             Enter(form, nodes[3].Nodes[0], "tbPort=*.prc");
-            Assert.Equal("SQL scripts", Field<TextBox>(form, "tbServer").Text);
+            Assert.Equal("SQL scripts", Ui.Field<TextBox>(form, "tbServer").Text);
             Press(form, "btnReplace");
             Assert.Equal("SQL scripts *.prc", Saved().FileItems.Select(f => f.filetype + " " + f.fileext).Single());
 
@@ -142,10 +140,10 @@ namespace Tests
             Assert.True(form.IsDisposed);
             Click(tray, "miShowOptions");
             form = elletor::ElleTor.Startup.optionsForm;
-            nodes = Field<TreeView>(form, "treeView1").Nodes;
+            nodes = Ui.Field<TreeView>(form, "treeView1").Nodes;
             Assert.Equal(new[] { "sqlhost", "orcl.world", "SQL scripts" }, new[] { nodes[0], nodes[1], nodes[3] }.Select(n => n.Nodes.Cast<TreeNode>().Single().Text));
             Enter(form, nodes[0].Nodes[0]);
-            Assert.Equal("sqlhost sa sql-pw", Field<TextBox>(form, "tbDataSource").Text + " " + Field<TextBox>(form, "tbUserId").Text + " " + Field<TextBox>(form, "tbPassword").Text);
+            Assert.Equal("sqlhost sa sql-pw", Ui.Field<TextBox>(form, "tbDataSource").Text + " " + Ui.Field<TextBox>(form, "tbUserId").Text + " " + Ui.Field<TextBox>(form, "tbPassword").Text);
             Press(form, "btnOK");
 
             // from then on the icon opens Search
@@ -177,7 +175,7 @@ namespace Tests
             Assert.Equal(new[] { "Please download and reinstall the application.\nService ObdaLor was not found on computer '.'." }, boxes);
             Assert.StartsWith("Could not Start Crawl.\n", Click(tray, "miStartCrawl").Single());
             Assert.Equal("Crawl service: not installed\nDocuments in the index: 3", StatusWindow(tray));
-            NotifyIcon icon = Field<NotifyIcon>(tray, "ElleTorNotifyIcon");
+            NotifyIcon icon = Ui.Field<NotifyIcon>(tray, "ElleTorNotifyIcon");
             for (int i = 0; i < 50 && icon.Text != "Index Count: 3"; i++) System.Threading.Thread.Sleep(100);
             Assert.Equal("Index Count: 3", icon.Text);
 
@@ -186,12 +184,12 @@ namespace Tests
             SetImagePath(ServiceExe);
             tray = Start(out boxes);
             Assert.Empty(boxes);
-            MenuItem item = Field<MenuItem>(tray, "miStartCrawl");
+            MenuItem item = Ui.Field<MenuItem>(tray, "miStartCrawl");
             Assert.Equal("&Start Crawl", item.Text);
             Assert.Empty(Click(tray, "miStartCrawl"));
             Assert.Equal("St&op Crawl", item.Text);
             Assert.Equal("Crawl service: Running\nDocuments in the index: 3", StatusWindow(tray));
-            Assert.Equal("St&op Crawl", Field<MenuItem>(Start(out _), "miStartCrawl").Text); // a tray started while it runs
+            Assert.Equal("St&op Crawl", Ui.Field<MenuItem>(Start(out _), "miStartCrawl").Text); // a tray started while it runs
             Assert.Empty(Click(tray, "miStartCrawl"));
             Assert.Equal("&Start Crawl", item.Text);
             Assert.Equal(System.ServiceProcess.ServiceControllerStatus.Stopped, new System.ServiceProcess.ServiceController("ObdaLor").Status);
@@ -217,7 +215,7 @@ namespace Tests
             timer.Start();
             Application.Run(tray); // returns once the program's message loop ends
 
-            Assert.False(Field<NotifyIcon>(tray, "ElleTorNotifyIcon").Visible);
+            Assert.False(Ui.Field<NotifyIcon>(tray, "ElleTorNotifyIcon").Visible);
             Assert.True(form.IsDisposed);
             Assert.Null(elletor::ElleTor.Startup.optionsForm);
         }

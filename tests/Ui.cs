@@ -1,5 +1,7 @@
+extern alias elletor;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -35,6 +37,34 @@ namespace Tests
             {
                 timer.Dispose();
             }
+            return texts;
+        }
+
+        /// <summary>A control or other member that a form of the program keeps in a field.</summary>
+        public static T Field<T>(object o, string name)
+        {
+            return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+        }
+
+        /// <summary>
+        /// Opens Crawl Setup, selects the top node given, fills the fields ("name=value") and presses
+        /// Test Connection; returns the message boxes shown and whether Save is enabled after.
+        /// </summary>
+        public static List<string> TestConnection(int node, out bool saveEnabled, params string[] fields)
+        {
+            // Crawl Setup reads settings.xml beside the running exe (here the test host)
+            string settings = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "settings.xml");
+            if (!File.Exists(settings)) File.Copy(Path.Combine(Postgres.Root, "settings.xml"), settings);
+            var form = new elletor::ElleTor.frmPreferences();
+            form.Show();
+            TreeView tree = Field<TreeView>(form, "treeView1");
+            tree.SelectedNode = tree.Nodes[node];
+            foreach (string f in fields)
+                Field<Control>(form, f.Split('=')[0]).Text = f.Substring(f.IndexOf('=') + 1);
+
+            List<string> texts = MessageBoxes(() => Field<Button>(form, "btnTestConnection").PerformClick());
+            saveEnabled = Field<Button>(form, "btnAdd").Enabled;
+            form.Close();
             return texts;
         }
     }

@@ -4,7 +4,7 @@
  * folder. It builds one document per table from the table's column names, and one per procedure,
  * trigger, function or package from its source text. IsNewDocument finds an item's stored document
  * by its "DB=>TYPE->NAME" path and compares checksums: a changed item has its old document deleted
- * through the reader and is re-added through the writer. Table documents are written inline, while
+ * and re-added through the writer. Table documents are written inline, while
  * object documents are queued to the thread pool. The writer is optimized and both handles are
  * closed at the end.
  */
@@ -244,8 +244,6 @@ namespace LandeRen
 
                 // Optimize merges the index segments before the writer is closed.
                 indexWriter.Dispose();
-                // Closing the reader commits the deletions IsNewDocument made for items whose
-                // checksum changed.
                 indexReader.Dispose();
             }
         }
@@ -649,9 +647,9 @@ namespace LandeRen
                         // new 4661 means changed.
                         if (iCrc16.ToString() != sInxCrc)
                         {
-                            // The old document is marked deleted through the reader, and bIsNewDoc
+                            // The old document is marked deleted through the writer, and bIsNewDoc
                             // stays true so the caller adds the replacement; the deletion is
-                            // committed when the reader closes.
+                            // committed when the writer closes.
                             indexWriter.TryDeleteDocument(indexReader, ndx);
                         }
                         else

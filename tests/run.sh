@@ -6,7 +6,8 @@ cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:99
-    [ -e /tmp/.X11-unix/X99 ] || { setsid Xvfb :99 -nolisten tcp >/dev/null 2>&1 & sleep 1; }
+    # A lock left by an Xvfb that no longer runs would keep a new one from starting.
+    kill -0 $(cat /tmp/.X99-lock 2>/dev/null) 2>/dev/null || { rm -f /tmp/.X99-lock /tmp/.X11-unix/X99; setsid Xvfb :99 -nolisten tcp >/dev/null 2>&1 & sleep 1; }
 fi
 bash stubs/pgserver.sh start
 dotnet build Oblanex.sln -nologo -v q || exit 1

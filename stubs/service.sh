@@ -30,7 +30,7 @@ start)
     rm -f $lock
     if [ -z "$DISPLAY" ]; then
         export DISPLAY=:99
-        [ -e /tmp/.X11-unix/X99 ] || { setsid Xvfb :99 -nolisten tcp >/dev/null 2>&1 & sleep 1; }
+        kill -0 $(cat /tmp/.X99-lock 2>/dev/null) 2>/dev/null || { rm -f /tmp/.X99-lock /tmp/.X11-unix/X99; setsid Xvfb :99 -nolisten tcp >/dev/null 2>&1 & sleep 1; }
     fi
     export MONO_IOMAP=all
     cd "$(dirname "$exe")"
@@ -41,11 +41,12 @@ start)
         disks=$(awk -v nodev="$nodev" "\$2 != \"/\" && !index(nodev, \" \" \$3 \" \") {print \$2}" /proc/self/mounts)
         d=$(mktemp -d) && mount -t tmpfs tmpfs $d && mkdir $d/u $d/w $d/m
         mount -t overlay overlay -o lowerdir=/,upperdir=$d/u,workdir=$d/w $d/m
-        (cd $d/m && find . -xdev -type l -xtype d -print0 > $d/links)
         for p in $disks "'"$PWD"'" /tmp /usr/share/OblanexDB /etc/mono/registry; do
             [ -e $d/m$p ] || { [ -d $p ] && mkdir -p $d/m$p || touch $d/m$p; }
             mount --bind $p $d/m$p
         done
+        # after the binds, so that -xdev keeps out the real folders bound in
+        (cd $d/m && find . -xdev -type l -xtype d -print0 > $d/links)
         mount -t proc proc $d/m/proc && mount --rbind /dev $d/m/dev
         chroot $d/m bash -c "cd \"'"$PWD"'\" && exec mono mono-service.exe -l:'$lock' -n:'$name' \"'"$exe"'\"" &
         while [ ! -s '$lock' ] && kill -0 $! 2>/dev/null; do sleep 0.05; done

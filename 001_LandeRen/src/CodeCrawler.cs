@@ -46,8 +46,8 @@ namespace LandeRen
 
             string[] fileEntries = Directory.GetFileSystemEntries(pathIndex);
 
-            // The third IndexWriter argument is the create flag: false appends to the index
-            // already on disk, and true starts a new one in the empty folder.
+            // The OpenMode is the create flag: APPEND adds to the index already on disk, and
+            // CREATE starts a new one in the empty folder.
             if (fileEntries.Length > 0)
                 indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(pathIndex), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, new Lucene.Net.Analysis.Standard.StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48)) { OpenMode = OpenMode.APPEND });
             else

@@ -99,7 +99,7 @@ namespace LandeRen
             //  the given abstract pathname.  The y represent those files and folders
             //  within the destination path.
             string[] entries = System.IO.Directory.GetFileSystemEntries(pathIndex);
-            // The third IndexWriter argument decides whether a new index is created. It is true
+            // The OpenMode decides whether a new index is created. It is CREATE
             // only when the folder has no entries, so an existing index is opened for appending
             // and is never wiped.
             if (entries.Length > 0)

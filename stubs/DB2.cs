@@ -52,20 +52,20 @@ namespace IBM.Data.DB2
 
         public DB2DataReader ExecuteReader()
         {
-            return new DB2DataReader(DB2Exception.Try(() => Bind(CommandText, Parameters, Connection.Pg).ExecuteReader()));
+            return new DB2DataReader(DB2Exception.Try(() => Bind().ExecuteReader()));
         }
 
         /// <summary>The command with each ? marker outside quotes bound, in order, to the next parameter.</summary>
-        internal static NpgsqlCommand Bind(string sql, IList parameters, NpgsqlConnection connection)
+        private NpgsqlCommand Bind()
         {
-            var cmd = new NpgsqlCommand { Connection = connection };
+            var cmd = new NpgsqlCommand { Connection = Connection.Pg };
             var text = new StringBuilder();
             bool quoted = false;
-            foreach (char c in sql)
+            foreach (char c in CommandText)
             {
                 if (c == '\'') quoted = !quoted;
                 if (c != '?' || quoted) { text.Append(c); continue; }
-                var p = (DB2Parameter)parameters[cmd.Parameters.Count];
+                var p = (DB2Parameter)((IList)Parameters)[cmd.Parameters.Count];
                 text.Append("@p").Append(cmd.Parameters.Count);
                 cmd.Parameters.AddWithValue("p" + cmd.Parameters.Count, p.Value ?? DBNull.Value);
             }

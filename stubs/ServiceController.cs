@@ -40,7 +40,7 @@ namespace System.ServiceProcess
         {
             get
             {
-                string exe = ImagePath;
+                _ = ImagePath; // throws while the service is not installed
                 string lockFile = Path.Combine("/tmp", ServiceName + ".lock");
                 if (File.Exists(lockFile) && Directory.Exists("/proc/" + File.ReadAllText(lockFile).Trim()))
                     return ServiceControllerStatus.Running;

@@ -113,15 +113,20 @@ namespace Tests
         {
             IndexDataAndFile();
             string page = null, data = null, file = null, shown = null;
+            bool onScreen = false;
 
             Assert.Empty(Search("widget", results =>
             {
+                // Once it has slid up, the whole window lies on screen, its close picture with it.
+                for (int i = 0; i < 100 && !onScreen; i++, Application.DoEvents(), System.Threading.Thread.Sleep(20))
+                    onScreen = Screen.GetWorkingArea(results).Contains(results.Bounds);
                 page = File.ReadAllText(Ui.Field<string>(results, "sUrlResults"));
                 shown = View(results).Text;
                 data = ClickTitle(results, "GetWidgets");
                 file = ClickTitle(results, Path.GetFileName(cppFile));
             }));
 
+            Assert.True(onScreen);
             Assert.Contains("<b>2</b>", page);
             Assert.Matches("<b>Db: </b></font><FONT size=-1><a href=\\d>GetWidgets</a></font><br/>", page);
             Assert.Matches("<b>File: </b></font><FONT size=-1><a href=\\d>" + Path.GetFileName(cppFile) + "</a></font><br/>", page);

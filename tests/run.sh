@@ -3,7 +3,7 @@
 # (Mono's WinForms needs one) and the database stand-ins the tests talk to.
 set -uo pipefail
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all
+export MONO_IOMAP=all FONTCONFIG_FILE=$PWD/stubs/fonts.conf
 if [ -z "${DISPLAY:-}" ]; then
     export DISPLAY=:99
     # A lock left by an Xvfb that no longer runs would keep a new one from starting.

@@ -10,9 +10,10 @@ namespace Stubs
     {
         /// <summary>
         /// Npgsql's connection string for "key=value;..." pairs, keys in any case: the value of
-        /// hostKey is host[:port][/database], databaseKey (if any) names the database.
+        /// hostKey is host[:port][/database], or what address (if given) turns it into; databaseKey
+        /// (if any) names the database.
         /// </summary>
-        public static string ConnectionString(string connectionString, string hostKey, string databaseKey, string userKey, string passwordKey)
+        public static string ConnectionString(string connectionString, string hostKey, string databaseKey, string userKey, string passwordKey, Func<string, string> address = null)
         {
             var pg = new NpgsqlConnectionStringBuilder();
             foreach (string part in connectionString.Split(';'))
@@ -22,6 +23,7 @@ namespace Stubs
                 string key = part.Substring(0, eq).Trim(), value = part.Substring(eq + 1).Trim();
                 if (key.Equals(hostKey, StringComparison.OrdinalIgnoreCase))
                 {
+                    if (address != null) value = address(value);
                     string[] hostDb = value.Split(new[] { '/' }, 2);
                     string[] hostPort = hostDb[0].Split(':');
                     pg.Host = hostPort[0];

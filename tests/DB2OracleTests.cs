@@ -1,7 +1,11 @@
+extern alias elletor;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using LandeRen;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Tests
@@ -90,13 +94,36 @@ namespace Tests
         [InlineData(2, "127.0.0.1", "1", Password, "Exception while connecting")] // no server on the port
         [InlineData(1, "127.0.0.1/pg_shop", null, Password, "Connected successfully.")]
         [InlineData(1, "127.0.0.1/pg_shop", null, "wrong", "28P01: password authentication failed for user \"db_crawler\"")]
+        [InlineData(1, "pg_shop.world", null, Password, "Connected successfully.")] // TNS aliases
+        [InlineData(1, "NOSUCH.WORLD", null, Password, "ORA-12154: TNS:could not resolve the connect identifier specified")]
         public void TestConnectionShowsSuccessOrTheServersErrorAndEnablesSaveOnlyOnSuccess(int node, string server, string port, string password, string message)
         {
-            string[] entry = port == null ? new[] { "cbTNSEntries=" + server } : new[] { "tbServer=" + server, "tbPort=" + port, "tbDataSource=pg_shop" };
-            var texts = Ui.TestConnection(node, out bool saveEnabled, entry.Concat(new[] { "tbUserId=" + User, "tbPassword=" + password }).ToArray());
+            bool alias = port == null && !server.Contains("/");
+            if (alias) RecordOracleHome(Path.Combine(Path.GetTempPath(), "oracle-home"));
+            try
+            {
+                string[] entry = port == null ? new[] { "cbTNSEntries=" + server } : new[] { "tbServer=" + server, "tbPort=" + port, "tbDataSource=pg_shop" };
+                var texts = Ui.TestConnection(node, out bool saveEnabled, entry.Concat(new[] { "tbUserId=" + User, "tbPassword=" + password }).ToArray());
 
-            Assert.StartsWith(message, Assert.Single(texts));
-            Assert.Equal(message == "Connected successfully.", saveEnabled);
+                Assert.StartsWith(message, Assert.Single(texts));
+                Assert.Equal(message == "Connected successfully.", saveEnabled);
+                if (alias)
+                    Assert.Equal(new[] { "PG_SHOP.WORLD" }, Ui.Field<ComboBox>(new elletor::ElleTor.frmPreferences(), "cbTNSEntries").Items.Cast<string>());
+            }
+            finally
+            {
+                if (alias) Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\ORACLE");
+            }
+        }
+
+        /// <summary>An Oracle home as an Oracle client install records it, its TNSNAMES.ORA naming PG_SHOP.WORLD.</summary>
+        static void RecordOracleHome(string home)
+        {
+            Directory.CreateDirectory(Path.Combine(home, "NETWORK", "ADMIN"));
+            File.WriteAllText(Path.Combine(home, "NETWORK", "ADMIN", "TNSNAMES.ORA"),
+                "# pg_shop on the PostgreSQL stand-in\nPG_SHOP.WORLD =\n  (DESCRIPTION =\n    (ADDRESS = (PROTOCOL = TCP)(HOST = 127.0.0.1)(PORT = 5432))\n    (CONNECT_DATA = (SERVICE_NAME = pg_shop))\n  )\n");
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ORACLE\ALL_HOMES", "LAST_HOME", "0");
+            Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\ORACLE\HOME0", "ORACLE_HOME", home);
         }
     }
 }

@@ -92,6 +92,24 @@ namespace Tests
         }
 
         [Fact]
+        public void TrustedConnectionSignsInAsTheWindowsAccountAndItsCrawlIndexesTheAccountsTables()
+        {
+            // the account stubs/signin.sh signed in, which the stand-in's setting "windows account" names
+            const string Account = "root";
+            Postgres.Sql(Account, "", "postgres", "DROP DATABASE IF EXISTS tds_windows WITH (FORCE)", "CREATE DATABASE tds_windows");
+            Postgres.Script("catalog tds_windows");
+            Postgres.Sql(Account, "", "tds_windows", "CREATE TABLE tds_ledger (entry int)");
+
+            var texts = Ui.TestConnection(0, out bool saveEnabled, "tbDataSource=127.0.0.1", "cbTrustedConnection=True");
+            // the connection string LandeRen.ProccessRequest builds for a trusted entry
+            new SQLCrawler("127.0.0.1", "Server=127.0.0.1;Trusted_Connection = True;Database=master");
+
+            Assert.Equal(new[] { "Connected successfully." }, texts);
+            Assert.True(saveEnabled);
+            Assert.Equal("Table Structure:<br/>entry<br/>", IndexFolder.Documents()["tds_windows=>TABLE->tds_ledger"].Single().Get("text"));
+        }
+
+        [Fact]
         public void WorkerThreadManagerSendsEachWordOfTheObjectToPhindit()
         {
             var god = new GObjectData { sDatabaseType = "SQL", sDatabaseName = "tds_shop", sObjectType = "PROCEDURE",

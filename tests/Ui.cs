@@ -47,7 +47,8 @@ namespace Tests
         }
 
         /// <summary>
-        /// Opens Crawl Setup, selects the top node given, fills the fields ("name=value") and presses
+        /// Opens Crawl Setup, selects the top node given, fills the fields ("name=value", a box's value
+        /// True or False) and presses
         /// Test Connection; returns the message boxes shown and whether Save is enabled after.
         /// </summary>
         public static List<string> TestConnection(int node, out bool saveEnabled, params string[] fields)
@@ -60,7 +61,11 @@ namespace Tests
             TreeView tree = Field<TreeView>(form, "treeView1");
             tree.SelectedNode = tree.Nodes[node];
             foreach (string f in fields)
-                Field<Control>(form, f.Split('=')[0]).Text = f.Substring(f.IndexOf('=') + 1);
+            {
+                Control field = Field<Control>(form, f.Split('=')[0]);
+                if (field is CheckBox box) box.Checked = bool.Parse(f.Substring(f.IndexOf('=') + 1));
+                else field.Text = f.Substring(f.IndexOf('=') + 1);
+            }
 
             List<string> texts = MessageBoxes(() => Field<Button>(form, "btnTestConnection").PerformClick());
             saveEnabled = Field<Button>(form, "btnAdd").Enabled;

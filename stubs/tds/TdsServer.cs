@@ -1,13 +1,16 @@
 // Stand-in for Microsoft SQL Server as Mono's System.Data.SqlClient reaches it over TCP (TDS 7.4),
 // handing every request on to PostgreSQL through Npgsql. PRELOGIN is answered without
 // encryption; LOGIN7's user and password are checked by signing in to PostgreSQL as that user,
-// in the PostgreSQL database of the login's catalog; SQL batches and RPC requests (sp_executesql,
-// a procedure called by name) run there and come back as result sets (INT and NVARCHAR columns),
-// row counts, DONE and ERROR tokens. Only what PostgreSQL cannot read as written is translated:
-// `use [db]` switches the PostgreSQL database, a bare procedure call or EXEC becomes
-// SELECT * FROM proc(...), and master.dbo.x read from another database becomes dbo.x (the
-// SQL Server catalogs are views in each database's dbo schema: stubs/catalog-sqlserver.sql).
-// Setting (TdsServer.exe.config): listen (127.0.0.1:1433), postgres (Npgsql connection string).
+// in the PostgreSQL database of the login's catalog, and a Windows (SSPI) login signs in as the
+// account of setting "windows account", which PostgreSQL trusts (stubs/signin.sh); SQL batches
+// and RPC requests (sp_executesql, a procedure called by name) run there and come back as result
+// sets (INT and NVARCHAR columns), row counts, DONE and ERROR tokens. Only what PostgreSQL cannot
+// read as written is translated: `use [db]` switches the PostgreSQL database, a bare procedure
+// call or EXEC becomes SELECT * FROM proc(...), and master.dbo.x read from another database
+// becomes dbo.x (the SQL Server catalogs are views in each database's dbo schema:
+// stubs/catalog-sqlserver.sql).
+// Settings (TdsServer.exe.config): listen (127.0.0.1:1433), postgres (Npgsql connection string),
+// windows account.
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -208,9 +211,10 @@ namespace TdsStandIn
             loginDb = db = str(68) == "" ? "master" : str(68);
             if ((m[25] & 0x80) != 0)
             {
-                Error(18452, 14, "Login failed. Windows sign-in (integrated security) is not served by this server; give a user id and password.");
-                Done(0xFD, 2, 0);
-                return false;
+                // Windows sign-in: the SSPI data holds the ticket the client got from the KDC of
+                // stubs/signin.sh, unchecked; the login is the account that setting names.
+                user = ConfigurationManager.AppSettings["windows account"];
+                password = "";
             }
             try
             {

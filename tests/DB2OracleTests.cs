@@ -108,7 +108,8 @@ namespace Tests
                 Assert.StartsWith(message, Assert.Single(texts));
                 Assert.Equal(message == "Connected successfully.", saveEnabled);
                 if (alias)
-                    Assert.Equal(new[] { "PG_SHOP.WORLD" }, Ui.Field<ComboBox>(new elletor::ElleTor.frmPreferences(), "cbTNSEntries").Items.Cast<string>());
+                    using (var setup = new elletor::ElleTor.frmPreferences())
+                        Assert.Equal(new[] { "PG_SHOP.WORLD" }, Ui.Field<ComboBox>(setup, "cbTNSEntries").Items.Cast<string>());
             }
             finally
             {

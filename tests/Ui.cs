@@ -63,8 +63,9 @@ namespace Tests
             foreach (string f in fields)
             {
                 Control field = Field<Control>(form, f.Split('=')[0]);
-                if (field is CheckBox box) box.Checked = bool.Parse(f.Substring(f.IndexOf('=') + 1));
-                else field.Text = f.Substring(f.IndexOf('=') + 1);
+                string value = f.Substring(f.IndexOf('=') + 1);
+                if (field is CheckBox box) box.Checked = bool.Parse(value);
+                else field.Text = value;
             }
 
             List<string> texts = MessageBoxes(() => Field<Button>(form, "btnTestConnection").PerformClick());

@@ -6,9 +6,11 @@
 #                     creates the realm and the principals of the signed-in user and of the SQL
 #                     Server name SqlClient asks for (MSSQLSvc/localhost), starts the KDC on
 #                     127.0.0.1:88, signs the user in (kinit, from a keytab), and makes the
-#                     PostgreSQL login this account maps to, which PostgreSQL trusts from
-#                     127.0.0.1: the TDS stand-in signs a Windows login in as it (its setting
-#                     "windows account" names it).
+#                     PostgreSQL login this account maps to: the TDS stand-in signs a Windows
+#                     login in as it (its setting "windows account" names it) over PostgreSQL's
+#                     Unix socket, which lets this account in (peer); over TCP its password,
+#                     random, is asked as for every login. A trust line an earlier run added to
+#                     pg_hba.conf is removed.
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 [ "$1" = start ] || { echo "usage: $0 start" >&2; exit 2; }
@@ -49,4 +51,4 @@ bash "$here/pgserver.sh" start
 bash "$here/pgserver.sh" login "$user" "$(head -c 24 /dev/urandom | base64)"
 hba=$(runuser -u postgres -- psql -tAc 'SHOW hba_file')
 line="host all $user 127.0.0.1/32 trust"
-grep -qxF "$line" "$hba" || { sed -i "1i $line" "$hba"; runuser -u postgres -- psql -qc 'SELECT pg_reload_conf()' >/dev/null; }
+! grep -qxF "$line" "$hba" || { sed -i "\\|^$line\$|d" "$hba"; runuser -u postgres -- psql -qc 'SELECT pg_reload_conf()' >/dev/null; }

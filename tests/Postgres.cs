@@ -18,9 +18,10 @@ namespace Tests
             Process.Start(new ProcessStartInfo("bash", "stubs/pgserver.sh " + args) { WorkingDirectory = Root, UseShellExecute = false }).WaitForExit();
         }
 
+        /// <summary>Over TCP; a login without a password over the Unix socket, as the account the tests run as (peer).</summary>
         public static void Sql(string user, string password, string db, params string[] statements)
         {
-            using (var cn = new NpgsqlConnection("Host=127.0.0.1;Username=" + user + ";Password=" + password + ";Database=" + db))
+            using (var cn = new NpgsqlConnection("Host=" + (password == "" ? "/var/run/postgresql" : "127.0.0.1") + ";Username=" + user + ";Password=" + password + ";Database=" + db))
             {
                 cn.Open();
                 foreach (string s in statements)

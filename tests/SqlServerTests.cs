@@ -84,9 +84,10 @@ namespace Tests
         [InlineData("127.0.0.1", Password, "Connected successfully.")]
         [InlineData("127.0.0.1", "wrong", "Login failed for user 'tds_crawler'. (password authentication failed for user \"tds_crawler\")")]
         [InlineData("127.0.0.1,1", Password, "Snix_Connect (provider: SNI_PN7, error: 40 - SNI_ERROR_40)")] // no server on the port
-        public void TestConnectionShowsSuccessOrTheServersError(string dataSource, string password, string message)
+        [InlineData("localhost", "wrong", "Login failed for user 'root'. (password authentication failed for user \"root\")", "root")] // the Windows account's login, not ticked
+        public void TestConnectionShowsSuccessOrTheServersError(string dataSource, string password, string message, string user = User)
         {
-            var texts = Ui.TestConnection(0, out _, "tbDataSource=" + dataSource, "tbUserId=" + User, "tbPassword=" + password);
+            var texts = Ui.TestConnection(0, out _, "tbDataSource=" + dataSource, "tbUserId=" + user, "tbPassword=" + password);
 
             Assert.StartsWith(message, Assert.Single(texts)); // Mono's SqlException gives its message twice, a line apart
         }

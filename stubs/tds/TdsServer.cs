@@ -2,7 +2,8 @@
 // handing every request on to PostgreSQL through Npgsql. PRELOGIN is answered without
 // encryption; LOGIN7's user and password are checked by signing in to PostgreSQL as that user,
 // in the PostgreSQL database of the login's catalog, and a Windows (SSPI) login signs in as the
-// account of setting "windows account", which PostgreSQL trusts (stubs/signin.sh); SQL batches
+// account of setting "windows account" over the Unix socket of setting "windows postgres", where
+// PostgreSQL's peer sign-in lets the account this runs as in as it (stubs/signin.sh); SQL batches
 // and RPC requests (sp_executesql, a procedure called by name) run there and come back as result
 // sets (INT and NVARCHAR columns), row counts, DONE and ERROR tokens. Only what PostgreSQL cannot
 // read as written is translated: `use [db]` switches the PostgreSQL database, a bare procedure
@@ -10,7 +11,7 @@
 // becomes dbo.x (the SQL Server catalogs are views in each database's dbo schema:
 // stubs/catalog-sqlserver.sql).
 // Settings (TdsServer.exe.config): listen (127.0.0.1:1433), postgres (Npgsql connection string),
-// windows account.
+// windows account, windows postgres (Npgsql connection string of the socket).
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -63,6 +64,7 @@ namespace TdsStandIn
         readonly MemoryStream reply = new MemoryStream();
         NpgsqlConnection pg;
         string user, password, loginDb, db;
+        bool windows;
         int packetSize = 4096;
         byte packetId;
 
@@ -215,6 +217,7 @@ namespace TdsStandIn
                 // stubs/signin.sh, unchecked; the login is the account that setting names.
                 user = ConfigurationManager.AppSettings["windows account"];
                 password = "";
+                windows = true;
             }
             try
             {
@@ -243,7 +246,7 @@ namespace TdsStandIn
 
         NpgsqlConnection Connect(string database)
         {
-            NpgsqlConnectionStringBuilder b = new NpgsqlConnectionStringBuilder(pgBase);
+            NpgsqlConnectionStringBuilder b = new NpgsqlConnectionStringBuilder(windows ? ConfigurationManager.AppSettings["windows postgres"] : pgBase);
             b.Username = user;
             b.Password = password;
             b.Database = database;

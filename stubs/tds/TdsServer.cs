@@ -59,12 +59,11 @@ namespace TdsStandIn
 
         readonly TcpClient client;
         readonly NetworkStream net;
-        readonly string pgBase;
+        string pgBase;
         readonly int spid = Interlocked.Increment(ref lastSpid);
         readonly MemoryStream reply = new MemoryStream();
         NpgsqlConnection pg;
         string user, password, loginDb, db;
-        bool windows;
         int packetSize = 4096;
         byte packetId;
 
@@ -217,7 +216,7 @@ namespace TdsStandIn
                 // stubs/signin.sh, unchecked; the login is the account that setting names.
                 user = ConfigurationManager.AppSettings["windows account"];
                 password = "";
-                windows = true;
+                pgBase = ConfigurationManager.AppSettings["windows postgres"];
             }
             try
             {
@@ -246,7 +245,7 @@ namespace TdsStandIn
 
         NpgsqlConnection Connect(string database)
         {
-            NpgsqlConnectionStringBuilder b = new NpgsqlConnectionStringBuilder(windows ? ConfigurationManager.AppSettings["windows postgres"] : pgBase);
+            NpgsqlConnectionStringBuilder b = new NpgsqlConnectionStringBuilder(pgBase);
             b.Username = user;
             b.Password = password;
             b.Database = database;

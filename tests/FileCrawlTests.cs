@@ -84,6 +84,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ARootThatIsNoPathLeavesTheIndexFreeForTheNextCrawl()
+        {
+            Assert.ThrowsAny<ArgumentException>(() => Crawl("no\0path"));
+            Crawl(root);
+
+            Assert.Equal(2, IndexFolder.Documents().Count);
+        }
+
+        [Fact]
         public void AnUnreadableFileIsLoggedAndTheWalkGoesOn()
         {
             string broken = Path.Combine(root, "a", "broken.sql");

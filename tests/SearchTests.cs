@@ -22,7 +22,7 @@ namespace Tests
         public SearchTests()
         {
             IndexFolder.Clear();
-            File.WriteAllText(cppFile, "// the widget counter\nconst char *name = \"widget\"; int count = 0;\n");
+            File.WriteAllText(cppFile, "// the widget counter\nconst char *name = \"widget\"; int count = 0; // by brand\n");
         }
 
         public void Dispose()
@@ -36,7 +36,7 @@ namespace Tests
         /// </summary>
         private void IndexDataAndFile()
         {
-            Write(Doc("CREATE PROCEDURE GetWidgets AS<br/>SELECT name FROM parts -- every widget<br/>", Field.Store.YES, "shop=>PROCEDURE->GetWidgets", "GetWidgets"),
+            Write(Doc("CREATE PROCEDURE GetWidgets AS<br/>SELECT brand, name FROM parts -- every widget<br/>", Field.Store.YES, "shop=>PROCEDURE->GetWidgets", "GetWidgets"),
                   Doc(File.ReadAllText(cppFile), Field.Store.NO, cppFile, Path.GetFileName(cppFile)));
         }
 
@@ -158,6 +158,36 @@ namespace Tests
             Assert.Contains("<b>1</b>", page);
             Assert.Contains("<B style='color:black;background-color:#ffff66'>every widget</b>", page);
             Assert.Contains(Mark + "every widget</span>", data);
+        }
+
+        [Fact]
+        public void AWordHoldingAndIsMarkedWholeOnBothPages()
+        {
+            IndexDataAndFile();
+            string data = null, file = null;
+
+            Search("brand", results =>
+            {
+                data = ClickTitle(results, "GetWidgets");
+                file = ClickTitle(results, Path.GetFileName(cppFile));
+            });
+
+            Assert.Contains(Mark + "brand</span>", data);
+            Assert.Contains(Mark + "brand</span>", file);
+        }
+
+        [Fact]
+        public void AFileGoneSinceTheCrawlLeavesEveryHitOnThePage()
+        {
+            IndexDataAndFile();
+            File.Delete(cppFile);
+            string page = null;
+
+            Assert.Empty(Search("widget", results => page = File.ReadAllText(Ui.Field<string>(results, "sUrlResults"))));
+
+            Assert.Contains("<b>2</b>", page);
+            Assert.Contains(">GetWidgets</a>", page);
+            Assert.Contains(">" + Path.GetFileName(cppFile) + "</a>", page);
         }
 
         [Fact]

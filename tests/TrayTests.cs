@@ -103,6 +103,7 @@ namespace Tests
 
             Enter(form, nodes[0], "tbDataSource=sqlhost", "tbUserId=sa", "tbPassword=sql-pw");
             Press(form, "btnAdd");
+            Assert.True(form.bDatabaseSetupsIsTrue); // added with the folder node selected
             Assert.Equal("sqlhost", Saved().SQLDBs.Single().database);
             Enter(form, nodes[0], "tbDataSource=trusted", "tbUserId=me", "tbPassword=trusted-pw", "cbTrustedConnection");
             Press(form, "btnAdd");
@@ -127,6 +128,7 @@ namespace Tests
             Enter(form, nodes[0].Nodes[1]);
             Press(form, "btnDelete");
             Assert.Equal(new[] { "Click the type of entry first: SQL, Oracle, or DB2\nafter entering your connection information press 'Save'" }, Press(form, "btnAdd")); // nothing selected
+            Assert.Equal(new[] { "Select the the datasource Node you want to delete first." }, Click(form, "menuItem1"));
             Enter(form, nodes[2].Nodes[0]);
             Click(form, "menuItem1");
             string before = File.ReadAllText(Settings);

@@ -64,11 +64,11 @@ namespace LandeRen
             patterns = arrExt;
             
 
-            DirectoryInfo di = new DirectoryInfo(Path.GetFullPath(sDrive));
             // An IOException from the walk ends the crawl without a message, but the finally block
-            // still optimizes and closes the writer and reader.
+            // still optimizes and closes the writer and reader, also when the root is not a valid path.
             try
             {
+                DirectoryInfo di = new DirectoryInfo(Path.GetFullPath(sDrive));
                 addFolder(di);
             }
             catch (IOException)
@@ -261,8 +261,7 @@ namespace LandeRen
 
         /// <summary>
         /// Runs on a pool thread and recomputes the checksum from the same text, so the crc field
-        /// equals the value IsNewDocument compared; any exception drops the document without a log
-        /// entry.
+        /// equals the value IsNewDocument compared; any exception drops the document and is logged.
         /// </summary>
         private void SaveFileData(Object oparam)
         {
@@ -305,9 +304,9 @@ namespace LandeRen
                 indexWriter.AddDocument(doc);
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
-
+                mylog.WriteLine("CodeCrawler: Exception: " + e.Message);
             }
             finally
             {

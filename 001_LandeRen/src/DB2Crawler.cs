@@ -82,8 +82,9 @@ namespace LandeRen
                     DataSet dsTriggers = CrawlDB2Triggers();
                     StartWork(dsTriggers, "DB2Triggers", sDB2DatabaseName);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                mylog.InsertErrorLog(e.Message, "DB2Crawler: " + sDBName);
             }
             finally
             {
@@ -564,8 +565,9 @@ namespace LandeRen
                     ThreadPool.QueueUserWorkItem(new WaitCallback(SaveObjectData), objData);
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                mylog.InsertErrorLog(e.Message, "DB2Crawler: SaveColumns " + sTableName);
             }
             finally
             {
@@ -592,8 +594,9 @@ namespace LandeRen
                 doc.Add(new TextField("crc", iCRC.ToString(), Field.Store.YES));
                 indexWriter.AddDocument(doc);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                mylog.InsertErrorLog(e.Message, "DB2Crawler: SaveObjectData");
             }
             finally
             {

@@ -98,10 +98,9 @@ namespace LandeRen
 				if (!bProcessing)
 				{
 					//Calucate when it's 12 midnight, then convert it into milliseconds
-					int hour = System.DateTime.Now.Hour;
-					int ConvertToMidnight = 24 - hour;
+					System.TimeSpan ConvertToMidnight = System.DateTime.Today.AddDays(1) - System.DateTime.Now;
 
-					timer.Interval = (double)(ConvertToMidnight * 3600000);
+					timer.Interval = ConvertToMidnight.TotalMilliseconds;
 					mylog = new LogErrors();
 					ProccessRequest();
 				}
@@ -112,7 +111,8 @@ namespace LandeRen
 			}
 			finally
 			{ 
-				timer.Start();
+				if (!bStopService)
+					timer.Start();
 			}
 		}
 
@@ -141,7 +141,7 @@ namespace LandeRen
 
 		private string DecryptPassword(string sPassword)
 		{
-			string key = "PASSPHRASE";
+			string key = System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(LandeRen).Assembly.Location).AppSettings.Settings["passphrase"].Value;
    			Blowfish_NET.BlowfishSimple blfs = new Blowfish_NET.BlowfishSimple(key);
 			return blfs.Decrypt(sPassword);
 		}

@@ -114,7 +114,7 @@ namespace LandeRen
             //  in regards to items that have been deleted - should they exist.
             indexReader = DirectoryReader.Open(indexWriter, true);
 
-            // An exception that escapes the two inner blocks is swallowed here; the finally still
+            // An exception that escapes the two inner blocks is logged here; the finally still
             // optimizes and closes the index either way.
             try
             {
@@ -143,8 +143,8 @@ namespace LandeRen
                             // Get the columns for this table
                             string[] arrColumns = GetOracleTableData(sTableName);
                             // GetOracleTableData returns null on failure or when the table has no
-                            // columns; SaveColumns absorbs that case in its own empty catch, so
-                            // the loop continues with the next table.
+                            // columns; SaveColumns logs that case in its own catch, so the loop
+                            // continues with the next table.
                             SaveColumns(sOracleDatabaseName, sTableName, arrColumns);
                         }
                     }
@@ -233,8 +233,9 @@ namespace LandeRen
                     mylog.InsertErrorLog(ex.Message, "OracleCrawler: CrawlOracleViewProcsPackages" + ex.Message);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                mylog.InsertErrorLog(ex.Message, "OracleCrawler: " + sDBName);
             }
             finally
             {
@@ -540,8 +541,8 @@ namespace LandeRen
             {
                 // Need to save each columns.
                 string sData = "Table Structure:<br/>";
-                // If arrColumns is null this foreach throws, the empty catch absorbs it, and the
-                // table gets no document.
+                // If arrColumns is null this foreach throws, the catch logs it, and the table gets
+                // no document.
                 foreach (string sColumn in arrColumns)
                 {
                     sData += sColumn + "<br/>";
@@ -568,8 +569,9 @@ namespace LandeRen
                     indexWriter.AddDocument(doc);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                mylog.InsertErrorLog(ex.Message, "OracleCrawler: SaveColumns " + sTableName);
             }
             finally
             {
@@ -586,7 +588,7 @@ namespace LandeRen
             try
             {
                 // The cast matches the GObjectData the constructor queues; any other argument
-                // throws, and the empty catch absorbs it.
+                // throws, and the catch logs it.
                 GObjectData oGObjectData = (GObjectData)oparam;
 
                 string sDBName = oGObjectData.sDatabaseName;
@@ -610,8 +612,9 @@ namespace LandeRen
                 // optimizes and closes in its finally.
                 indexWriter.AddDocument(doc);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                mylog.InsertErrorLog(ex.Message, "OracleCrawler: SaveObjectData");
             }
             finally
             {

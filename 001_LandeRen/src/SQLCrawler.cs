@@ -44,6 +44,7 @@ namespace LandeRen
 			}
 			catch(Exception ex) 
 			{	
+				mylog.InsertErrorLog(ex.Message,"SQLCrawler: " + sDBName);
 			}
 			finally
 			{
@@ -69,7 +70,7 @@ namespace LandeRen
   
 			System.Data.SqlClient.SqlCommand cmd=new System.Data.SqlClient.SqlCommand(); 
 
-			System.Data.SqlClient.SqlDataReader myReader;  
+			System.Data.SqlClient.SqlDataReader myReader=null;  
 			string [] arrStr=null;
 			if (sSqlConnection.State.ToString().ToUpper()=="CLOSED")
 				sSqlConnection.Open();
@@ -96,6 +97,8 @@ namespace LandeRen
 			}
 			finally
 			{
+				if (myReader!=null)
+					myReader.Close();
 				cmd.Dispose();
 			}	
 			arrStr=(string [])arList.ToArray(typeof(string));
@@ -112,7 +115,7 @@ namespace LandeRen
   
 			System.Data.SqlClient.SqlCommand cmd=new System.Data.SqlClient.SqlCommand(); 
 
-			System.Data.SqlClient.SqlDataReader myReader;  
+			System.Data.SqlClient.SqlDataReader myReader=null;  
 			string [] arrStr=null;
 			if (sSqlConnection.State.ToString().ToUpper()=="CLOSED")
 				sSqlConnection.Open();
@@ -139,6 +142,8 @@ namespace LandeRen
 			}
 			finally
 			{
+				if (myReader!=null)
+					myReader.Close();
 				cmd.Dispose();
 			}	
 			arrStr=(string [])arList.ToArray(typeof(string));
@@ -163,9 +168,10 @@ namespace LandeRen
 			cmd.CommandText =strCommand;
 			cmd.CommandTimeout =60;
 			cmd.Parameters.AddWithValue("@tableName", (object)sTableName ?? DBNull.Value);
+			System.Data.SqlClient.SqlDataReader myReader=null;
 			try
 			{	
-				System.Data.SqlClient.SqlDataReader myReader = cmd.ExecuteReader();
+				myReader = cmd.ExecuteReader();
 				while (myReader.Read())
 				{
 					if (myReader.GetName(0).ToString() != "error_num")
@@ -182,6 +188,8 @@ namespace LandeRen
 			}
 			finally
 			{
+				if (myReader!=null)
+					myReader.Close();
 				cmd.Dispose();
 			}
 			arrStr=(string [])arList.ToArray(typeof(string));
@@ -209,9 +217,10 @@ namespace LandeRen
 					cmd.Connection =sSqlConnection;
 					cmd.CommandText =sSQL;
 					cmd.CommandTimeout =60;
+					System.Data.SqlClient.SqlDataReader myReader=null;
 					try
 					{	
-						System.Data.SqlClient.SqlDataReader myReader = cmd.ExecuteReader();
+						myReader = cmd.ExecuteReader();
 						while (myReader.Read())
 						{
 							if (myReader.GetName(0).ToString() != "error_num")
@@ -228,6 +237,8 @@ namespace LandeRen
 					}
 					finally
 					{
+						if (myReader!=null)
+							myReader.Close();
 						cmd.Dispose();
 					}	
 					foreach (string sTableName in arList)
@@ -352,7 +363,7 @@ namespace LandeRen
 			}
 			catch(Exception ex) 
 			{
-
+				mylog.InsertErrorLog(ex.Message,"SQLCrawler: SaveProcData");
 			}
 			finally
 			{
@@ -382,7 +393,7 @@ namespace LandeRen
 			}
 			catch(Exception ex) 
 			{
-
+				mylog.InsertErrorLog(ex.Message,"SQLCrawler: SaveTriggerData");
 			}
 			finally
 			{
@@ -397,7 +408,7 @@ namespace LandeRen
 			System.Diagnostics.Process.GetCurrentProcess().PriorityClass=System.Diagnostics.ProcessPriorityClass.Idle;	
 			string sSQL ="sp_helptext {0}";
 			System.Data.SqlClient.SqlCommand cmd=new System.Data.SqlClient.SqlCommand();   
-			System.Data.SqlClient.SqlDataReader myReader;  
+			System.Data.SqlClient.SqlDataReader myReader=null;  
 			string strResult="";
 			string strCommand="";
 			if (sSqlConnection.State.ToString().ToUpper()=="CLOSED")
@@ -427,6 +438,8 @@ namespace LandeRen
 			}
 			finally
 			{
+				if (myReader!=null)
+					myReader.Close();
 				cmd.Dispose();
 			}	
 			return strResult;			
@@ -436,7 +449,7 @@ namespace LandeRen
 			System.Diagnostics.Process.GetCurrentProcess().PriorityClass=System.Diagnostics.ProcessPriorityClass.Idle;	
 			string sSQL ="sp_helptext {0}";
 			System.Data.SqlClient.SqlCommand cmd=new System.Data.SqlClient.SqlCommand();   
-			System.Data.SqlClient.SqlDataReader myReader;  
+			System.Data.SqlClient.SqlDataReader myReader=null;  
 			string strResult="";
 			string strCommand="";
 			if (sSqlConnection.State.ToString().ToUpper()=="CLOSED")
@@ -466,6 +479,8 @@ namespace LandeRen
 			}
 			finally
 			{
+				if (myReader!=null)
+					myReader.Close();
 				cmd.Dispose();
 			}	
 			return strResult;			
@@ -550,7 +565,7 @@ namespace LandeRen
 			}
 			catch(Exception ex) 
 			{
-
+				mylog.InsertErrorLog(ex.Message,"SQLCrawler: SaveColumns " + sTableName);
 			}
 			finally
 			{

@@ -48,7 +48,10 @@ namespace LandeRen
 					wt.Start(_God);
 					Thread.Sleep(1);
 				}
-				WaitHandle.WaitAll(resetEvent,_TimeOut,false);
+				// Once every worker has set its event, none uses it again.
+				if (WaitHandle.WaitAll(resetEvent,_TimeOut,false))
+					foreach (AutoResetEvent ev in resetEvent)
+						ev.Close();
 			}while (!_QueryStopEvent.WaitOne(_PollTime,false));
 			_StopCompletedEvent.Set();
 			Trace.WriteLine("WorkerThreadManager::ThreadCallBack - END");

@@ -61,7 +61,7 @@ namespace LandeRen
 
         private void DoSomethingUsefulOracle()
         {
-            string connString = "Data Source=sqlserver.example;uid=sa;pwd=<password>;Initial Catalog=phindit";
+            string connString = System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(WorkerThreadOracle).Assembly.Location).ConnectionStrings.ConnectionStrings["phindit"].ConnectionString;
 
             SqlConnection tempConn = new SqlConnection(connString);
 
@@ -140,7 +140,7 @@ namespace LandeRen
 
         private void DoSomethingUsefulSQL()
         {
-            string connString = "Data Source=sqlserver.example;uid=sa;pwd=<password>;Initial Catalog=phindit";
+            string connString = System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(WorkerThreadOracle).Assembly.Location).ConnectionStrings.ConnectionStrings["phindit"].ConnectionString;
 
             SqlConnection tempConn = new SqlConnection(connString);
 

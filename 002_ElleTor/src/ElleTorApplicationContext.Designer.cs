@@ -158,6 +158,7 @@ namespace ElleTor
                 {
                     miStartCrawl.Text = "St&op Crawl";
                 }
+                serviceController.Dispose();
             }
             catch (System.ComponentModel.Win32Exception ex)
             {
@@ -198,8 +199,9 @@ namespace ElleTor
                 {
                     components.Dispose();
                 }
+                timer.Dispose();
             }
-            
+            base.Dispose(disposing);
         }
         private void miShowOptions_Click(object sender, EventArgs e)
         {
@@ -255,15 +257,16 @@ namespace ElleTor
                 System.ServiceProcess.ServiceController serviceController1 = new System.ServiceProcess.ServiceController("ObdaLor");
                 if (serviceController1.Status.Equals(System.ServiceProcess.ServiceControllerStatus.Stopped))
                 {
-                    miStartCrawl.Text = "St&op Crawl";
                     serviceController1.Start();
+                    miStartCrawl.Text = "St&op Crawl";
                     this.ShowBalloon(1, "Oblanex Monitor", "Crawl started...", 500);
                 }
                 else
                 {
-                    miStartCrawl.Text = "&Start Crawl";
                     serviceController1.Stop();
+                    miStartCrawl.Text = "&Start Crawl";
                 }
+                serviceController1.Dispose();
 
             }
             catch (System.ComponentModel.Win32Exception ex)

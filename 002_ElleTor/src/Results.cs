@@ -216,11 +216,13 @@ namespace ElleTor
             reader.MoveToAttribute("href");
 
             // Reads the href attribute's value; ToInt32 needs a plain integer Lucene document
-            // number, for example href="42". A new IndexSearcher is opened for each lookup.
+            // number, for example href="42". A new IndexSearcher is opened for each lookup and
+            // closed once the document is read.
             while (reader.ReadAttributeValue())
             {
                 Lucene.Net.Search.IndexSearcher searcher = new Lucene.Net.Search.IndexSearcher(Lucene.Net.Index.DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(pathIndex)));
                 Lucene.Net.Documents.Document doc = searcher.Doc(Convert.ToInt32(reader.Value));
+                searcher.IndexReader.Dispose();
                 string text = doc.Get("text");
 
                 // Documents with a stored "text" field are shown from the index; otherwise the
@@ -366,6 +368,10 @@ namespace ElleTor
             string filename = "gplexresults" + Guid.NewGuid().ToString() + ".html";
             string strFile = Path.Combine(Path.GetTempPath(), filename);
 
+            System.IO.StreamReader file = new System.IO.StreamReader(sfile);
+            string sData = file.ReadToEnd();
+            file.Close();
+
             StreamWriter outfile = new StreamWriter(strFile);
 
             outfile.WriteLine("<html>");
@@ -373,9 +379,6 @@ namespace ElleTor
             outfile.WriteLine("<body><font face='Tahoma'>");
 
             
-            System.IO.StreamReader file = new System.IO.StreamReader(sfile);
-            string sData = file.ReadToEnd();
-            file.Close();
 
             string strBr = "<br/>";
 
@@ -404,11 +407,11 @@ namespace ElleTor
                 }
                 else
                 {
-                    // Without quotes, "and" is blanked, then punctuation is blanked. For example,
+                    // Without quotes, the word "and" is blanked, then punctuation is blanked. For example,
                     // "foo and bar" becomes "foo   bar", and the split gives "foo", "", "", "bar";
                     // each entry, empty ones too, goes to Highlight.
                     sSearchTrim = sSearchTrim.Replace("\"", "");
-                    sSearchTrim = sSearchTrim.Replace("and", " ");
+                    sSearchTrim = Regex.Replace(sSearchTrim, @"\band\b", " ");
                     sSearchTrim = CleanInput(sSearchTrim);
 
                     string[] words = sSearchTrim.Split(' ');
@@ -473,7 +476,7 @@ namespace ElleTor
             else
             {
                 sSearchTrim = sSearchTrim.Replace("\"", "");
-                sSearchTrim = sSearchTrim.Replace("and", " ");
+                sSearchTrim = Regex.Replace(sSearchTrim, @"\band\b", " ");
                 sSearchTrim = CleanInput(sSearchTrim);
 
                 string[] words = sSearchTrim.Split(' ');

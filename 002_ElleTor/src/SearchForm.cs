@@ -195,6 +195,8 @@ namespace ElleTor
             // matched as the bare words.
             strPattern = strPattern.Trim('%','"');
             strPattern = this.CleanInput(strPattern);
+            // A match may not start inside an entity of the encoded summary, such as the quot of &quot;.
+            strPattern = @"(?<!&#?\w*)" + strPattern;
             switch (strType)
             {
                 case "Bold":
@@ -281,7 +283,15 @@ namespace ElleTor
         {
             string sResult = "";
             TextReader tr;
-            tr = new StreamReader(sPath);
+            try
+            {
+                tr = new StreamReader(sPath);
+            }
+            catch (IOException)
+            {
+                // A file moved or deleted since the crawl gives an empty summary.
+                tr = new StringReader("");
+            }
             int iPosition = 0;
             sResult = tr.ReadToEnd();
             tr.Close();
@@ -335,6 +345,7 @@ namespace ElleTor
             if (searcher.IndexReader.MaxDoc < 1)
             {
                 streamWriterResults.Close();
+                searcher.IndexReader.Dispose();
                 MessageBox.Show("The index doesn't exist or is damaged. Please rebuild the index.");
                 return;
             }
@@ -342,6 +353,7 @@ namespace ElleTor
             if (this.textBoxQuery.Text.Trim(' ') == string.Empty)
             {
                 streamWriterResults.Close();
+                searcher.IndexReader.Dispose();
                 return;
             }
             string queryTxt = this.textBoxQuery.Text;
@@ -421,6 +433,7 @@ namespace ElleTor
             catch (Exception ex)
             {
                 streamWriterResults.Close();
+                searcher.IndexReader.Dispose();
                 MessageBox.Show(ex.Message.ToString());
                 return;
             }

@@ -603,8 +603,8 @@ namespace ElleTor
 						FileItem o =	new FileItem(tbServer.Text,tbPort.Text);
 						this.treeView1.SelectedNode.Parent.Nodes.Add(Node(tbDataSource.Text,o));
 					}					
-					bDatabaseSetupsIsTrue=true;//tells the app to reload Settings.xml- so it copies the most recent data	
 				}  
+				bDatabaseSetupsIsTrue=true;//tells the app to reload Settings.xml- so it copies the most recent data	
 
 				SaveSettings(this.treeView1.Nodes);
 				this.treeView1.Nodes.Clear();
@@ -628,7 +628,7 @@ namespace ElleTor
 		{
 			
 			string strSQLTrustedConnection="";
-			if(this.treeView1.SelectedNode != null)
+			if(this.treeView1.SelectedNode != null && this.treeView1.SelectedNode.Parent != null)
 			{	
 				if(treeView1.SelectedNode.Parent.Text.ToString()=="SQL")
 				{
@@ -706,8 +706,8 @@ namespace ElleTor
 					{
 						SQLDB tmp = new SQLDB();						
 						tmp = (SQLDB)nodes[j].Nodes[i].Tag;
-						//encrypt password the field only
-						tmp.password = Encrypt(tmp.password);
+						//encrypt password the field only, in a copy: the node keeps it plain
+						tmp = new SQLDB(tmp.database, tmp.userid, Encrypt(tmp.password), tmp.trustedconn);
 						p.AddSQLDB(tmp);						
 					}
 				}
@@ -717,8 +717,8 @@ namespace ElleTor
 					{
 						OracleDB tmp = new OracleDB();
 						tmp = (OracleDB)nodes[j].Nodes[i].Tag;
-						//encrypt password field only
-						tmp.password=Encrypt(tmp.password);
+						//encrypt password field only, in a copy: the node keeps it plain
+						tmp = new OracleDB(tmp.database, tmp.userid, Encrypt(tmp.password));
 						p.AddOracleDB(tmp);						
 					}
 				}
@@ -728,8 +728,8 @@ namespace ElleTor
 					{
 						DB2DB tmp = new DB2DB();
 						tmp = (DB2DB)nodes[j].Nodes[i].Tag;
-						//encrypt password field only
-						tmp.password=Encrypt(tmp.password);
+						//encrypt password field only, in a copy: the node keeps it plain
+						tmp = new DB2DB(tmp.server, tmp.port, tmp.database, tmp.username, Encrypt(tmp.password));
 						p.AddDB2DB(tmp);						
 					}
 				}
@@ -1173,28 +1173,28 @@ namespace ElleTor
 		}
 
 		/// <summary>
-		/// encrypts with a fixed passphrase for decryption.
+		/// encrypts with the passphrase of the program's settings (appSettings "passphrase") for decryption.
 		/// public so that others can use it if they know the passphrase.
 		/// </summary>
 		/// <param name="input">string to encype</param>
 		/// <returns></returns>
 		public string Encrypt( string input )
 		{
-			Blowfish_NET.BlowfishSimple crypt = new Blowfish_NET.BlowfishSimple("PASSPHRASE");
+			Blowfish_NET.BlowfishSimple crypt = new Blowfish_NET.BlowfishSimple(System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(frmPreferences).Assembly.Location).AppSettings.Settings["passphrase"].Value);
 			string result = crypt.Encrypt(  input );
 			return result;
 		}
 
 		
 		/// <summary>
-		/// Decrypts with a fixed passphrase. used primarily to hide passwords in the xml file.
+		/// Decrypts with the passphrase of the program's settings. used primarily to hide passwords in the xml file.
 		/// public so that others can use it if they know the passphrase. 
 		/// </summary>
 		/// <param name="input"></param>
 		/// <returns></returns>
 		public string Decrypt( string input)
 		{			
-			Blowfish_NET.BlowfishSimple crypt = new Blowfish_NET.BlowfishSimple("PASSPHRASE");
+			Blowfish_NET.BlowfishSimple crypt = new Blowfish_NET.BlowfishSimple(System.Configuration.ConfigurationManager.OpenExeConfiguration(typeof(frmPreferences).Assembly.Location).AppSettings.Settings["passphrase"].Value);
 			string result = crypt.Decrypt( input );
 			return result;
 		}
@@ -1212,6 +1212,7 @@ namespace ElleTor
 			else
 			{												
 				treeView1.SelectedNode.Remove();
+				bDatabaseSetupsIsTrue=true;//tells the app to reload Settings.xml- so it copies the most recent data
 				SaveSettings(this.treeView1.Nodes);
 				this.treeView1.Nodes.Clear();
 				this.LoadConnectionList();
@@ -1223,7 +1224,7 @@ namespace ElleTor
 
 		private void menuItem1_Click(object sender, System.EventArgs e)
 		{
-			DeleteNode();			
+			btnDelete_Click(sender, e);			
 		}
 
 		/// <summary>
@@ -1387,10 +1388,12 @@ namespace ElleTor
 			
 				object tmpkey = allhomes.GetValue("LAST_HOME");
 				strnum = tmpkey.ToString();
+				allhomes.Close();
 
 				RegistryKey thishome =  Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ORACLE\HOME" + strnum);
 				string tmpOra = "";
 				object oHome = thishome.GetValue("ORACLE_HOME");
+				thishome.Close();
 				strOracleHome = tmpOra= oHome.ToString();
 				return tmpOra;
 
@@ -1442,8 +1445,8 @@ namespace ElleTor
                             while (sr.Peek() > 0)
                             {
                                 strLine = sr.ReadLine();
-                                int i = strLine.IndexOf(".world =".ToUpper());
-                                int i2 = strLine.IndexOf(".com =".ToUpper());
+                                int i = strLine.ToUpper().IndexOf(".world =".ToUpper());
+                                int i2 = strLine.ToUpper().IndexOf(".com =".ToUpper());
                                 if (i >= 0 || i2 >= 0)
                                 {
                                     this.cbTNSEntries.Items.Add(strLine.Substring(0, strLine.Length - 2));

@@ -2,9 +2,9 @@
 # Starts the SQL Server stand-in (TdsServer.exe, built by `dotnet build Oblanex.sln`) and gives it
 # what the programs expect of that server, on the PostgreSQL of pgserver.sh:
 #   - database master (the login catalog of Crawl Setup and the crawl) with the SQL Server catalogs;
-#   - login sa with the password WorkerThreadOracle names, and its database phindit, whose
+#   - login sa with the password of LandeRen.exe.config's phindit connection string, and its database phindit, whose
 #     sp_AddWordAndData stores each call's values in table words;
-#   - host name sqlserver.example (WorkerThreadOracle's server) pointed at 127.0.0.1 in /etc/hosts.
+#   - host name sqlserver.example (that connection string's server) pointed at 127.0.0.1 in /etc/hosts.
 #   tds.sh start     prepares the above and starts the stand-in unless 127.0.0.1:1433 answers
 #                    (log: /tmp/tds-stand-in.log)
 set -e

@@ -12,7 +12,8 @@ namespace Utility
         {
             sRootName = @"Software\" + Root;
             rKey = getRegKeyFromLocalMachine("");
-            rKey.Close();
+            if (rKey != null)
+                rKey.Close();
         }
         public object this[string name]
         {
@@ -61,6 +62,7 @@ namespace Utility
             rkPath = Registry.LocalMachine.OpenSubKey(sRootName + @"\" + name, true);
             if (rkPath == null)
                 rkPath = Registry.LocalMachine.CreateSubKey(sRootName + @"\" + name);            
+            rkPath.Close();
         }
         public RegistryKey getRegKeyFromLocalMachine(string name)
         {
@@ -89,7 +91,7 @@ namespace Utility
             try
             {
                 rKey = Registry.LocalMachine;
-                rKey.DeleteSubKeyTree(this.sRootName + name);
+                rKey.DeleteSubKeyTree(this.sRootName + @"\" + name);
                 rKey.Close();
             }
             catch (Exception e)

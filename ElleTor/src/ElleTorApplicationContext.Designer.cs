@@ -14,7 +14,7 @@ namespace ElleTor
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.NotifyIcon ElleTorNotifyIcon;
-        private System.Windows.Forms.ContextMenu cmFortuneNotifyIcon;
+        private System.Windows.Forms.ContextMenu cmElleTorNotifyIcon;
         private System.Windows.Forms.MenuItem miExitApp;
         private System.Windows.Forms.MenuItem miShowApp;
         private System.Windows.Forms.MenuItem miShowFortune;
@@ -329,7 +329,7 @@ namespace ElleTor
             this.components = new System.ComponentModel.Container();
 
             this.ElleTorNotifyIcon = new System.Windows.Forms.NotifyIcon();
-            this.cmFortuneNotifyIcon = new System.Windows.Forms.ContextMenu();
+            this.cmElleTorNotifyIcon = new System.Windows.Forms.ContextMenu();
 
             this.miShowFortune = new System.Windows.Forms.MenuItem();
             this.miShowApp = new System.Windows.Forms.MenuItem();
@@ -345,14 +345,14 @@ namespace ElleTor
             
 
             // ElleTorNotifyIcon
-            this.ElleTorNotifyIcon.ContextMenu = this.cmFortuneNotifyIcon;
+            this.ElleTorNotifyIcon.ContextMenu = this.cmElleTorNotifyIcon;
             
             this.ElleTorNotifyIcon.DoubleClick += new System.EventHandler(ElleTorNotifyIcon_DoubleClick);
             this.ElleTorNotifyIcon.Icon = (System.Drawing.Icon)rm.GetObject("gplexdbicon.ico");
             this.ElleTorNotifyIcon.Text = "Oblanex Monitor";              
             this.ElleTorNotifyIcon.Visible = true;
-            // cmFortuneNotifyIcon
-            this.cmFortuneNotifyIcon.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {       
+            // cmElleTorNotifyIcon
+            this.cmElleTorNotifyIcon.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {       
                 this.miShowOptions,
                 this.miStartCrawl,
                 this.miStatusWindow,
@@ -431,7 +431,7 @@ namespace ElleTor
 
         private void ElleTorNotifyIcon_DoubleClick(object sender, EventArgs e)
         {
-            foreach (MenuItem mi in cmFortuneNotifyIcon.MenuItems)
+            foreach (MenuItem mi in cmElleTorNotifyIcon.MenuItems)
             {
                 if (mi.DefaultItem)
                 {

@@ -167,7 +167,7 @@ namespace ElleTor
             this.pictureBox2.Size = new System.Drawing.Size(13, 13);
             this.pictureBox2.TabIndex = 4;
             this.pictureBox2.TabStop = false;
-            this.pictureBox2.Click += new System.EventHandler(this.Close_MouseEnter);
+            this.pictureBox2.Click += new System.EventHandler(this.Close_Click);
             this.pictureBox2.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Close_MouseDown);
             this.pictureBox2.MouseHover += new System.EventHandler(this.Close_MouseOver);
             // 
@@ -271,7 +271,7 @@ namespace ElleTor
         /// <summary>
         /// Wired to the picture box's Click event: it resets the image and closes the form.
         /// </summary>
-        private void Close_MouseEnter(object sender, System.EventArgs e)
+        private void Close_Click(object sender, System.EventArgs e)
         {
             pictureBox2.Image = (Bitmap)rm.GetObject("close_1.jpg");
             Close();

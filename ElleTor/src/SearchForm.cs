@@ -142,7 +142,7 @@ namespace ElleTor
             this.pictureBox2.Size = new System.Drawing.Size(13, 13);
             this.pictureBox2.TabIndex = 3;
             this.pictureBox2.TabStop = false;
-            this.pictureBox2.Click += new System.EventHandler(this.Close_MouseEnter);
+            this.pictureBox2.Click += new System.EventHandler(this.Close_Click);
             this.pictureBox2.MouseDown += new System.Windows.Forms.MouseEventHandler(this.Close_MouseDown);
             this.pictureBox2.MouseHover += new System.EventHandler(this.Close_MouseOver);
             // 
@@ -458,7 +458,7 @@ namespace ElleTor
         /// Wired to Click on the close picture, so clicking it only hides the form and resets the
         /// image.
         /// </summary>
-        private void Close_MouseEnter(object sender, System.EventArgs e)
+        private void Close_Click(object sender, System.EventArgs e)
         {
             this.pictureBox2.Image = (Bitmap)rm.GetObject("close_1.jpg");
             this.Hide();

@@ -1276,19 +1276,19 @@ namespace ElleTor
 			string strDataSource = tbDataSource.Text;
 			string strUserId = tbUserId.Text;
 			string strPassword = tbPassword.Text;
-			string strTrustedConnection;
+			string strConnection;
 
 			if(this.cbTrustedConnection.Checked== true)
 			{//user used windows NT security
-				strTrustedConnection = "Server="+strDataSource+";Trusted_Connection = True;Database=master";
+				strConnection = "Server="+strDataSource+";Trusted_Connection = True;Database=master";
 			}
 			else
 			{
-				strTrustedConnection = "data source="+strDataSource+";user id="+ strUserId+";password="+strPassword+";Initial Catalog=master";
+				strConnection = "data source="+strDataSource+";user id="+ strUserId+";password="+strPassword+";Initial Catalog=master";
 			}
 
 
-			SqlConnection cn=new SqlConnection(strTrustedConnection);
+			SqlConnection cn=new SqlConnection(strConnection);
 			try
 			{  				
 				if (cn.State.ToString().ToUpper()=="CLOSED")

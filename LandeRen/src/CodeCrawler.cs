@@ -2,7 +2,7 @@
  * Crawls a folder tree from a given root and adds the text of files matching the supplied patterns
  * to a Lucene index kept under the common application data folder. The constructor opens an
  * IndexWriter and an IndexReader on the same index, runs the recursive walk, then optimizes and
- * closes both. For each file, addOfficeDocument reads the text and checksums it. IsNewDocument
+ * closes both. For each file, addFile reads the text and checksums it. IsNewDocument
  * then uses the reader to decide whether the stored copy is current, and new or changed files go
  * to the thread pool, where SaveFileData adds them through the shared writer.
  */
@@ -88,8 +88,8 @@ namespace LandeRen
         {
             // These hold the currently available pool threads, refreshed by GetAvailableThreads
             // before each file and each subfolder.
-            int maxThreads = 0;
-            int maxCompletionPortThreads = 0;
+            int workerThreads = 0;
+            int completionPortThreads = 0;
             
             Process p = Process.GetCurrentProcess();
             p.PriorityClass = ProcessPriorityClass.Idle;
@@ -103,16 +103,16 @@ namespace LandeRen
                 files = directory.GetFiles(pattern);
                 foreach (FileInfo file in files)
                 {
-                    ThreadPool.GetAvailableThreads(out maxThreads, out maxCompletionPortThreads);
-                    mylog.InsertErrorLog("Child:Code Crawler", "workerThreads="+maxThreads.ToString() + " completionPortThreads=" +maxCompletionPortThreads.ToString());
+                    ThreadPool.GetAvailableThreads(out workerThreads, out completionPortThreads);
+                    mylog.InsertErrorLog("Child:Code Crawler", "workerThreads="+workerThreads.ToString() + " completionPortThreads=" +completionPortThreads.ToString());
                         // While one or no worker threads are free, it logs and sleeps in 5-second
                         // steps, re-reading the count, so queued saves can drain before another
                         // file is read.
-                        while (!(maxThreads > 1))
+                        while (!(workerThreads > 1))
                             {
                                 mylog.InsertErrorLog("Child:Code Crawler", "Sleeping....");
                                 Thread.Sleep(5000);
-                                ThreadPool.GetAvailableThreads(out maxThreads, out maxCompletionPortThreads);
+                                ThreadPool.GetAvailableThreads(out workerThreads, out completionPortThreads);
                             }
                     // A name with a leading tilde is skipped before the file is opened, so such
                     // files never reach the index.
@@ -124,7 +124,7 @@ namespace LandeRen
                    // loop continues with the next file.
                    try
                     {
-                        addOfficeDocument(file.FullName);
+                        addFile(file.FullName);
                         
                     }
                     catch (Exception e)
@@ -143,13 +143,13 @@ namespace LandeRen
             // subtree is swallowed, so its siblings are still visited.
             foreach (DirectoryInfo di in dis)
             {
-                ThreadPool.GetAvailableThreads(out maxThreads, out maxCompletionPortThreads);
-                mylog.InsertErrorLog("Child:Code Crawler", "workerThreads=" + maxThreads.ToString() + " completionPortThreads=" + maxCompletionPortThreads.ToString());
-                while (!(maxThreads > 1))
+                ThreadPool.GetAvailableThreads(out workerThreads, out completionPortThreads);
+                mylog.InsertErrorLog("Child:Code Crawler", "workerThreads=" + workerThreads.ToString() + " completionPortThreads=" + completionPortThreads.ToString());
+                while (!(workerThreads > 1))
                 {
                     mylog.InsertErrorLog("Child:Code Crawler", "Sleeping....");
                     Thread.Sleep(5000);
-                    ThreadPool.GetAvailableThreads(out maxThreads, out maxCompletionPortThreads);
+                    ThreadPool.GetAvailableThreads(out workerThreads, out completionPortThreads);
                 }
                 try
                 {
@@ -168,7 +168,7 @@ namespace LandeRen
 
         }
 
-        private void addOfficeDocument(string path)
+        private void addFile(string path)
         {
 
             Process p = Process.GetCurrentProcess();

@@ -163,9 +163,9 @@ namespace LandeRen
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
                     conn.Open();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             DB2DataAdapter da = new DB2DataAdapter(sqlstr, conn);
@@ -173,9 +173,9 @@ namespace LandeRen
             {
                 da.Fill(ds, "TablesData");
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             finally
@@ -203,9 +203,9 @@ namespace LandeRen
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
                     conn.Open();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             DB2DataAdapter da = new DB2DataAdapter(sqlstr, conn);
@@ -213,9 +213,9 @@ namespace LandeRen
             {
                 da.Fill(ds, "DB2Views");
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             finally
@@ -244,9 +244,9 @@ namespace LandeRen
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
                     conn.Open();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             DB2DataAdapter da = new DB2DataAdapter(sqlstr, conn);
@@ -254,9 +254,9 @@ namespace LandeRen
             {
                 da.Fill(ds, "DB2Procedures");
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             finally
@@ -284,9 +284,9 @@ namespace LandeRen
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
                     conn.Open();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             DB2DataAdapter da = new DB2DataAdapter(sqlstr, conn);
@@ -294,9 +294,9 @@ namespace LandeRen
             {
                 da.Fill(ds, "DB2Packages");
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             finally
@@ -324,9 +324,9 @@ namespace LandeRen
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
                     conn.Open();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             DB2DataAdapter da = new DB2DataAdapter(sqlstr, conn);
@@ -334,9 +334,9 @@ namespace LandeRen
             {
                 da.Fill(ds, "DB2Functions");
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             finally
@@ -364,9 +364,9 @@ namespace LandeRen
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
                     conn.Open();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             DB2DataAdapter da = new DB2DataAdapter(sqlstr, conn);
@@ -374,9 +374,9 @@ namespace LandeRen
             {
                 da.Fill(ds, "DB2Triggers");
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return ds;
             }
             finally
@@ -418,9 +418,9 @@ namespace LandeRen
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
                     conn.Open();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return str;
             }
             cmd.Connection = conn;
@@ -430,9 +430,9 @@ namespace LandeRen
             {
                 dr = cmd.ExecuteReader();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 conn.Close();
                 conn.Dispose();
                 return str;
@@ -471,9 +471,9 @@ namespace LandeRen
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
                     conn.Open();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 return retStr;
             }
             cmd.Connection = conn;
@@ -483,9 +483,9 @@ namespace LandeRen
             {
                 dr = cmd.ExecuteReader();
             }
-            catch (DB2Exception oraex)
+            catch (DB2Exception db2ex)
             {
-                mylog.InsertErrorLog(oraex.Message, "DB2Crawler: " + sqlstr);
+                mylog.InsertErrorLog(db2ex.Message, "DB2Crawler: " + sqlstr);
                 conn.Close();
                 conn.Dispose();
                 return retStr;

@@ -13,7 +13,7 @@ namespace LandeRen
 		private System.Collections.ArrayList arrExt;
 		private SaveSettings newList;
 
-		[System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "GetDriveTypeA")] public static extern int GetDriveType(string nDrive);
+		[System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "GetDriveTypeA")] public static extern int GetDriveType(string sDrive);
 		/// <summary> 
 		/// Required designer variable.
 		/// </summary>
@@ -153,15 +153,14 @@ namespace LandeRen
 			if (bStopService) return;
 			string[] drives = System.Environment.GetLogicalDrives();
 			
-			foreach (var drive in drives)
+			foreach (string sDrive in drives)
 			{
-				string nDrive = drive;
-				int nDriveType = GetDriveType(nDrive);
+				int nDriveType = GetDriveType(sDrive);
                 if (nDriveType == 3) // Local Disk
                 {
                     try
                     {
-                        CodeCrawler codeCrawler = new CodeCrawler(nDrive, arrExt);
+                        CodeCrawler codeCrawler = new CodeCrawler(sDrive, arrExt);
                     }
                     catch (Exception ex)
                     {

@@ -216,7 +216,7 @@ namespace ElleTor
         {
             try
             {
-                System.Diagnostics.Process p = System.Diagnostics.Process.Start("http://www.product.example/help.html");
+                System.Diagnostics.Process.Start("http://www.product.example/help.html");
             }
             catch(Exception ex)
             {

@@ -91,8 +91,7 @@ namespace ElleTor
             // Places the window just below the working area's bottom-right corner, with
             // m_iLocation one window height higher. For a working area with right 1280 and bottom
             // 1000 and a 480x349 form, Location is (800,1000) and m_iLocation is (800,651).
-            Rectangle r = new Rectangle();
-            r = Screen.GetWorkingArea(this);
+            Rectangle r = Screen.GetWorkingArea(this);
             this.Location = new Point(r.Right - Size.Width, r.Bottom);
             m_iLocation = new Point(r.Right - Size.Width, r.Bottom - Size.Height);
             m_curLocation = new Point(r.Right - Size.Width, r.Bottom);
@@ -301,28 +300,23 @@ namespace ElleTor
                                string strReplace, int intMode)
         {
 
-            string strIn = strExpression;
-
-            string strPat = strSearch;
-
             // Instantiate the regular expression object.
-            Regex r = new Regex(strPat, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            Regex r = new Regex(strSearch, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
             if (r.Match(strExpression).Success)
             {
-                strIn = r.Replace(strIn, strReplace);
+                strExpression = r.Replace(strExpression, strReplace);
             }
 
-            return strIn;
+            return strExpression;
 
         }
 
         public string highlight(string strPhrase, string strPattern, string strType)
         {
 
-            string sTemp = strPattern;
             // Removes '%' and '"' from both ends only, so "\"name%\"" becomes "name".
-            strPattern = sTemp.Trim(new char[] { '%', '"' });
+            strPattern = strPattern.Trim(new char[] { '%', '"' });
             switch (strType)
             {
 

@@ -45,9 +45,8 @@ namespace ElleTor
 				// A null array is ignored and keeps the current entries. An empty array clears
 				// them.
 				if (value == null) return;
-				OracleDB[] oracledb =(OracleDB[])value;
 				listOracleDBs.Clear();
-				foreach (OracleDB oracle in oracledb)
+				foreach (OracleDB oracle in value)
 					listOracleDBs.Add(oracle);
 			}
 		}
@@ -74,9 +73,8 @@ namespace ElleTor
 			{
 				// Same null rule as OracleDBs: a null array keeps the current entries.
 				if (value == null) return;
-				SQLDB[] sqldb =(SQLDB[])value;
 				listSQLDBs.Clear();
-				foreach (SQLDB sql in sqldb)
+				foreach (SQLDB sql in value)
 					listSQLDBs.Add(sql);
 			}
 		}
@@ -100,9 +98,8 @@ namespace ElleTor
 			{
 				// Same null rule as OracleDBs: a null array keeps the current entries.
 				if (value == null) return;
-				DB2DB[] db2db =(DB2DB[])value;
 				listDB2DBs.Clear();
-				foreach (DB2DB db2 in db2db)
+				foreach (DB2DB db2 in value)
 					listDB2DBs.Add(db2);
 			}
 		}
@@ -126,9 +123,8 @@ namespace ElleTor
 			{
 				// Same null rule as OracleDBs: a null array keeps the current entries.
 				if (value == null) return;
-				FileItem[] fileitems =(FileItem[])value;
 				listFiles.Clear();
-				foreach (FileItem fileitem in fileitems)
+				foreach (FileItem fileitem in value)
 					listFiles.Add(fileitem);
 			}
 		}

@@ -40,8 +40,7 @@ namespace ElleTor
             InitializeComponent();
 
 			//give it a valid location!
-            Rectangle rc = new Rectangle();
-            rc = Screen.GetWorkingArea(this);
+            Rectangle rc = Screen.GetWorkingArea(this);
             // Starts just below the working area, so the form begins off screen; m_iLocation is
             // the spot where it sits fully inside the bottom-right corner.
             Location = new Point(rc.Right - this.Size.Width, rc.Bottom);

@@ -91,17 +91,13 @@ namespace ElleTor
         /// </summary>
         public void LoadConnectionList()
         {
-            TreeNode SQLTreeNode;
-            SQLTreeNode = Node("SQL", "SQL", "folder");
+            TreeNode SQLTreeNode = Node("SQL", "SQL", "folder");
 
-            TreeNode OracleTreeNode;
-            OracleTreeNode = Node("Oracle", "Oracle", "folder");
+            TreeNode OracleTreeNode = Node("Oracle", "Oracle", "folder");
 
-            TreeNode DB2TreeNode;
-            DB2TreeNode = Node("DB2", "DB2", "folder");
+            TreeNode DB2TreeNode = Node("DB2", "DB2", "folder");
 
-            TreeNode ExtensionsTreeNode;
-            ExtensionsTreeNode = Node("Extensions", "Extensions", "folder");
+            TreeNode ExtensionsTreeNode = Node("Extensions", "Extensions", "folder");
 
             //place all the nodes into the Tree View
             treeView1.Nodes.Add(SQLTreeNode);
@@ -704,8 +700,7 @@ namespace ElleTor
 				{
 					for(int i=0;i<nodes[j].Nodes.Count;i++)
 					{
-						SQLDB tmp = new SQLDB();						
-						tmp = (SQLDB)nodes[j].Nodes[i].Tag;
+						SQLDB tmp = (SQLDB)nodes[j].Nodes[i].Tag;
 						//encrypt password the field only, in a copy: the node keeps it plain
 						tmp = new SQLDB(tmp.database, tmp.userid, Encrypt(tmp.password), tmp.trustedconn);
 						p.AddSQLDB(tmp);						
@@ -715,8 +710,7 @@ namespace ElleTor
 				{
 					for(int i=0;i<nodes[j].Nodes.Count;i++)
 					{
-						OracleDB tmp = new OracleDB();
-						tmp = (OracleDB)nodes[j].Nodes[i].Tag;
+						OracleDB tmp = (OracleDB)nodes[j].Nodes[i].Tag;
 						//encrypt password field only, in a copy: the node keeps it plain
 						tmp = new OracleDB(tmp.database, tmp.userid, Encrypt(tmp.password));
 						p.AddOracleDB(tmp);						
@@ -726,8 +720,7 @@ namespace ElleTor
 				{
 					for(int i=0;i<nodes[j].Nodes.Count;i++)
 					{
-						DB2DB tmp = new DB2DB();
-						tmp = (DB2DB)nodes[j].Nodes[i].Tag;
+						DB2DB tmp = (DB2DB)nodes[j].Nodes[i].Tag;
 						//encrypt password field only, in a copy: the node keeps it plain
 						tmp = new DB2DB(tmp.server, tmp.port, tmp.database, tmp.username, Encrypt(tmp.password));
 						p.AddDB2DB(tmp);						
@@ -737,8 +730,7 @@ namespace ElleTor
 				{
 					for(int i=0;i<nodes[j].Nodes.Count;i++)
 					{
-						FileItem tmp = new FileItem();
-						tmp = (FileItem)nodes[j].Nodes[i].Tag;					
+						FileItem tmp = (FileItem)nodes[j].Nodes[i].Tag;					
 						p.AddFileItem(tmp);						
 					}
 				}
@@ -1037,8 +1029,7 @@ namespace ElleTor
 				if(e.Node.Parent.Text=="SQL")
 				{
 
-					SQLDB sq = new SQLDB();
-					sq = (SQLDB)e.Node.Tag;					
+					SQLDB sq = (SQLDB)e.Node.Tag;					
 
 					showSQLFields();
 					hideDB2Fields();
@@ -1063,8 +1054,7 @@ namespace ElleTor
 				}
 				else if(e.Node.Parent.Text=="Oracle")
 				{
-                    OracleDB od = new OracleDB();
-					od = (OracleDB)e.Node.Tag;
+                    OracleDB od = (OracleDB)e.Node.Tag;
 
 					hideDB2Fields();
 					hideSQLFields();
@@ -1086,8 +1076,7 @@ namespace ElleTor
 				}
 				else if(e.Node.Parent.Text=="DB2")
 				{
-					DB2DB d2 = new DB2DB();
-					d2 = (DB2DB)e.Node.Tag;
+					DB2DB d2 = (DB2DB)e.Node.Tag;
 					
 					showDB2Fields();
 					hideSQLFields();
@@ -1102,8 +1091,7 @@ namespace ElleTor
 				}
 				else if(e.Node.Parent.Text=="Extensions")
 				{
-					FileItem fi = new FileItem();
-					fi = (FileItem)e.Node.Tag;
+					FileItem fi = (FileItem)e.Node.Tag;
 
 					hideOracleFields();
 					hideSQLFields();
@@ -1384,18 +1372,14 @@ namespace ElleTor
 			RegistryKey allhomes = machine.OpenSubKey(@"SOFTWARE\ORACLE\ALL_HOMES");
 			if(allhomes != null)
 			{
-				string strnum="";
-			
-				object tmpkey = allhomes.GetValue("LAST_HOME");
-				strnum = tmpkey.ToString();
+				string strnum = allhomes.GetValue("LAST_HOME").ToString();
 				allhomes.Close();
 
 				RegistryKey thishome =  Registry.LocalMachine.OpenSubKey(@"SOFTWARE\ORACLE\HOME" + strnum);
-				string tmpOra = "";
 				object oHome = thishome.GetValue("ORACLE_HOME");
 				thishome.Close();
-				strOracleHome = tmpOra= oHome.ToString();
-				return tmpOra;
+				strOracleHome = oHome.ToString();
+				return strOracleHome;
 
 			}
 			else

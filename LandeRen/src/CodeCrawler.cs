@@ -37,8 +37,7 @@ namespace LandeRen
         UserInfo ui = new UserInfo();
         public CodeCrawler(string sDrive, string[] arrExt)
         {
-            Process p = Process.GetCurrentProcess();
-            p.PriorityClass = ProcessPriorityClass.Idle;
+            Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
 
             // The index folder must already exist: GetFileSystemEntries throws if it does not, and
             // an empty folder is what selects creating a fresh index below.
@@ -91,16 +90,14 @@ namespace LandeRen
             int workerThreads = 0;
             int completionPortThreads = 0;
             
-            Process p = Process.GetCurrentProcess();
-            p.PriorityClass = ProcessPriorityClass.Idle;
+            Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
 
             mylog.WriteLine("CodeCrawler: " + directory.FullName.ToString());
             // Each pattern goes to DirectoryInfo.GetFiles as a file-name wildcard matched only in
             // this folder; subfolders are reached by the recursion below.
             foreach (string pattern in patterns)
             {
-                FileInfo[] files;
-                files = directory.GetFiles(pattern);
+                FileInfo[] files = directory.GetFiles(pattern);
                 foreach (FileInfo file in files)
                 {
                     ThreadPool.GetAvailableThreads(out workerThreads, out completionPortThreads);
@@ -171,8 +168,7 @@ namespace LandeRen
         private void addFile(string path)
         {
 
-            Process p = Process.GetCurrentProcess();
-            p.PriorityClass = ProcessPriorityClass.Idle;
+            Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
 
             string FileName = Path.GetFileName(path);
             
@@ -266,8 +262,7 @@ namespace LandeRen
         private void SaveFileData(Object oparam)
         {
 
-            Process p = Process.GetCurrentProcess();
-            p.PriorityClass = ProcessPriorityClass.Idle;
+            Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
 
             try
             {

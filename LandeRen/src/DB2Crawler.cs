@@ -45,8 +45,7 @@ namespace LandeRen
 
                     mylog = new LogErrors();
 
-                    DataSet dsTables = new DataSet();
-                    dsTables = CrawlDB2Tables();
+                    DataSet dsTables = CrawlDB2Tables();
                     DateTime dTimeNow = DateTime.Now;
                     string temp_sObjectType, temp_sObjectName;
                     string[] arrColumns;
@@ -119,8 +118,6 @@ namespace LandeRen
                             System.Threading.Thread.Sleep(5000);
                             ThreadPool.GetAvailableThreads(out workerThreads, out completionPortThreads);
                         }
-                        temp_sObjectType = "";
-                        temp_sObjectName = "";
                         temp_sObjectType = sTableName.Substring(3, sTableName.Length - 4).ToUpper(); // "DB2Views" -> "VIEW"
                         temp_sObjectName = drObjects.ItemArray.GetValue(1).ToString();
                         sData = GetDB2ObjectData(temp_sObjectType, temp_sObjectName);
@@ -152,12 +149,8 @@ namespace LandeRen
         {
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
             DataSet ds = new DataSet("TablesData");
-            string sqlstr1 = "", sqlstr = "";
-            string sConnectionString = sDB2ConnectionString;
-            DB2Connection conn = new DB2Connection(sConnectionString);
-            sqlstr1 = "select tabschema, tabname from syscat.tables where tabschema not in ('SYSCAT','SYSIBM', 'SYSSTAT', 'SYSTOOLS') order by tabschema, tabname "; 
-
-            sqlstr = sqlstr1;
+            DB2Connection conn = new DB2Connection(sDB2ConnectionString);
+            string sqlstr = "select tabschema, tabname from syscat.tables where tabschema not in ('SYSCAT','SYSIBM', 'SYSSTAT', 'SYSTOOLS') order by tabschema, tabname ";
             try
             {
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
@@ -191,13 +184,8 @@ namespace LandeRen
         {
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
             DataSet ds = new DataSet("DB2Views");
-            string sqlstr1 = "";
-            string sqlstr = "";
-            string sConnectionString = sDB2ConnectionString;
-            DB2Connection conn = new DB2Connection(sConnectionString);
-            sqlstr1 = "select viewschema, viewname from syscat.VIEWS where viewschema not in ('SYSCAT','SYSIBM','SYSSTAT') ";
-
-            sqlstr = sqlstr1;
+            DB2Connection conn = new DB2Connection(sDB2ConnectionString);
+            string sqlstr = "select viewschema, viewname from syscat.VIEWS where viewschema not in ('SYSCAT','SYSIBM','SYSSTAT') ";
             try
             {
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
@@ -231,14 +219,8 @@ namespace LandeRen
         {
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
             DataSet ds = new DataSet("DB2Procedures");
-            string sqlstr1 = "";
-            
-            string sqlstr = "";
-            string sConnectionString = sDB2ConnectionString;
-            DB2Connection conn = new DB2Connection(sConnectionString);
-            sqlstr1 = "select procschema, procname from syscat.PROCEDURES where procschema not in ('SYSPROC','SQLJ', 'SYSFUN', 'SYSIBM') ";
-
-            sqlstr = sqlstr1;
+            DB2Connection conn = new DB2Connection(sDB2ConnectionString);
+            string sqlstr = "select procschema, procname from syscat.PROCEDURES where procschema not in ('SYSPROC','SQLJ', 'SYSFUN', 'SYSIBM') ";
             try
             {
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
@@ -272,13 +254,8 @@ namespace LandeRen
         {
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
             DataSet ds = new DataSet("DB2Packages");
-            string sqlstr1 = "";
-            string sqlstr = "";
-            string sConnectionString = sDB2ConnectionString;
-            DB2Connection conn = new DB2Connection(sConnectionString);
-            sqlstr1 = "select pkgschema, pkgname from syscat.PACKAGES where pkgschema not in ('NULLID') ";
-
-            sqlstr = sqlstr1;
+            DB2Connection conn = new DB2Connection(sDB2ConnectionString);
+            string sqlstr = "select pkgschema, pkgname from syscat.PACKAGES where pkgschema not in ('NULLID') ";
             try
             {
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
@@ -312,13 +289,8 @@ namespace LandeRen
         {
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
             DataSet ds = new DataSet("DB2Functions");
-            string sqlstr1 = "";
-            string sqlstr = "";
-            string sConnectionString = sDB2ConnectionString;
-            DB2Connection conn = new DB2Connection(sConnectionString);
-            sqlstr1 = "select funcschema, funcname from syscat.FUNCTIONS where funcschema not in ('SYSFUN','SYSPROC') ";
-
-            sqlstr = sqlstr1;
+            DB2Connection conn = new DB2Connection(sDB2ConnectionString);
+            string sqlstr = "select funcschema, funcname from syscat.FUNCTIONS where funcschema not in ('SYSFUN','SYSPROC') ";
             try
             {
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
@@ -352,13 +324,8 @@ namespace LandeRen
         {
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
             DataSet ds = new DataSet("DB2Triggers");
-            string sqlstr1 = "";
-            string sqlstr = "";
-            string sConnectionString = sDB2ConnectionString;
-            DB2Connection conn = new DB2Connection(sConnectionString);
-            sqlstr1 = "select trigschema, trigname from syscat.TRIGGERS where trigschema not in ('SYSTOOLS') ";
-
-            sqlstr = sqlstr1;
+            DB2Connection conn = new DB2Connection(sDB2ConnectionString);
+            string sqlstr = "select trigschema, trigname from syscat.TRIGGERS where trigschema not in ('SYSTOOLS') ";
             try
             {
                 if ((conn.State).ToString().ToUpper() == "CLOSED")
@@ -409,9 +376,8 @@ namespace LandeRen
             }
 
             string str = "";
-            string sConnectionString = sDB2ConnectionString;
             DB2Command cmd = new DB2Command();
-            DB2Connection conn = new DB2Connection(sConnectionString);
+            DB2Connection conn = new DB2Connection(sDB2ConnectionString);
             cmd.Parameters.Add(new DB2Parameter("name", SQLSafe(sObjectName)));
             try
             {
@@ -461,9 +427,8 @@ namespace LandeRen
             string sqlstr = @"select colname from syscat.columns where tabname = ?";
             string[] retStr = null;
 
-            string sConnectionString = sDB2ConnectionString;
             DB2Command cmd = new DB2Command();
-            DB2Connection conn = new DB2Connection(sConnectionString);
+            DB2Connection conn = new DB2Connection(sDB2ConnectionString);
 
             cmd.Parameters.Add(new DB2Parameter("name", SQLSafe(sTableName)));
             try

@@ -173,10 +173,8 @@ namespace LandeRen
 		
 		private void GetSettings()
 		{
-			System.Xml.Serialization.XmlSerializer SerializerObj;
-			System.IO.TextReader ReadFileStream;
-			SerializerObj = new System.Xml.Serialization.XmlSerializer(typeof(SaveSettings));
-			ReadFileStream = new System.IO.StreamReader(System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\settings.xml");
+			System.Xml.Serialization.XmlSerializer SerializerObj = new System.Xml.Serialization.XmlSerializer(typeof(SaveSettings));
+			System.IO.TextReader ReadFileStream = new System.IO.StreamReader(System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath) + "\\settings.xml");
 			newList = (SaveSettings) SerializerObj.Deserialize(ReadFileStream);
 			ReadFileStream.Close();
 			ReadFileStream.Dispose();
@@ -198,12 +196,9 @@ namespace LandeRen
 
 				try
 				{
-					string dbs;
-					dbs = mydb.database;
-					string dbu;
-					dbu = mydb.userid;
-					string dbp;
-					dbp = DecryptPassword(mydb.password);
+					string dbs = mydb.database;
+					string dbu = mydb.userid;
+					string dbp = DecryptPassword(mydb.password);
 					string db;
 					if (mydb.trustedconn == "yes")
 						db = "Server=" + dbs + ";Trusted_Connection = True;Database=master";
@@ -234,16 +229,11 @@ namespace LandeRen
 
 				try
 				{
-					string dbs;
-					dbs = db2.database;
-					string dbu;
-					dbu = db2.username;
-					string dbp;
-					dbp = DecryptPassword(db2.password);
-					string svr;
-					svr = db2.server;
-					string prt;
-					prt = db2.port;
+					string dbs = db2.database;
+					string dbu = db2.username;
+					string dbp = DecryptPassword(db2.password);
+					string svr = db2.server;
+					string prt = db2.port;
 					string db = "Server="+svr+":"+prt+";Database="+dbs+";UID="+dbu+";PWD="+dbp;				
 					mylog.InsertErrorLog("Starting...", svr + ":" + prt + "/" + dbs);
 					DB2Crawler DC = new DB2Crawler(dbs, db);
@@ -269,14 +259,10 @@ namespace LandeRen
 
 				try
 				{
-					string dbs;
-					dbs = myoracle.database;
-					string dbu;
-					dbu = myoracle.userid;
-					string dbp;
-					dbp = DecryptPassword(myoracle.password);
-					string db;
-					db = "data source=" + dbs + ";user id=" + dbu + ";password=" + dbp;
+					string dbs = myoracle.database;
+					string dbu = myoracle.userid;
+					string dbp = DecryptPassword(myoracle.password);
+					string db = "data source=" + dbs + ";user id=" + dbu + ";password=" + dbp;
 					mylog.InsertErrorLog("Starting...", dbs);
 					OracleCrawler OC = new OracleCrawler(dbs, db);
 					GC.Collect();

@@ -82,10 +82,9 @@ namespace LandeRen
         public OracleCrawler(string sDBName, string sConnectionString)
         {
             // Set low priority....
-            System.Diagnostics.Process myproc = System.Diagnostics.Process.GetCurrentProcess();
             // PriorityClass applies to the whole process, so this and the identical lines in each
             // method keep the entire service at idle priority while it crawls.
-            myproc.PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
+            System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
 
             // The index lives in a fixed folder under the machine-wide application data directory.
             // That folder must already exist, because GetFileSystemEntries throws otherwise, and
@@ -122,10 +121,8 @@ namespace LandeRen
                 sOracleConnectionString = sConnectionString;
                 mylog = new LogErrors();
 
-                System.Data.DataSet dsTables = new DataSet();
-
                 // Get all tables of this Oracle user
-                dsTables = CrawlOracleTables();
+                System.Data.DataSet dsTables = CrawlOracleTables();
 
                 try
                 {
@@ -187,12 +184,10 @@ namespace LandeRen
                                 System.Threading.Thread.Sleep(5000);
                                 ThreadPool.GetAvailableThreads(out worker, out completionPortThreads);
                             }
-                            string sObjectType = "";
-                            string sObjectName = "";
                             // Column 0 is object_type and column 1 is object_name, in the order of
                             // the user_objects select.
-                            sObjectType = drRow.ItemArray.GetValue(0).ToString();
-                            sObjectName = drRow.ItemArray.GetValue(1).ToString();
+                            string sObjectType = drRow.ItemArray.GetValue(0).ToString();
+                            string sObjectName = drRow.ItemArray.GetValue(1).ToString();
                             string sObjectData = GetOracleObjectData(sObjectType, sObjectName);
 
                             // Encoding.ASCII turns every character outside 7-bit ASCII into '?',
@@ -255,22 +250,16 @@ namespace LandeRen
         private DataSet CrawlOracleTables()
         {
             // Set low priority....
-            System.Diagnostics.Process myproc = System.Diagnostics.Process.GetCurrentProcess();
-            myproc.PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
+            System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
 
             // The DataSet is returned even on failure, so callers always get a non-null object and
             // must check for the "TablesData" table themselves.
             DataSet dsDBTables = new DataSet("TablesData");
 
-            string sSQL = "";
-            string sSQLDebug = "";
-
             // user_tables lists only tables owned by the user the connection string logs in as.
-            sSQL = "select table_name from user_tables ";
-            sSQLDebug = sSQL;
+            string sSQL = "select table_name from user_tables ";
 
-            string sConnectionString = sOracleConnectionString;
-            OracleConnection oOracleConnection = new OracleConnection(sConnectionString);
+            OracleConnection oOracleConnection = new OracleConnection(sOracleConnectionString);
 
             try
             {
@@ -281,7 +270,7 @@ namespace LandeRen
             }
             catch (OracleException oex)
             {
-                mylog.InsertErrorLog(oex.Message, "OracleCrawler: " + sSQLDebug);
+                mylog.InsertErrorLog(oex.Message, "OracleCrawler: " + sSQL);
                 return dsDBTables;
             }
 
@@ -293,7 +282,7 @@ namespace LandeRen
             }
             catch (OracleException oex)
             {
-                mylog.InsertErrorLog(oex.Message, "OracleCrawler: " + sSQLDebug);
+                mylog.InsertErrorLog(oex.Message, "OracleCrawler: " + sSQL);
                 return dsDBTables;
             }
             finally
@@ -311,23 +300,18 @@ namespace LandeRen
         private DataSet CrawlOracleViewProcsPackages()
         {
             // Set low priority....
-            System.Diagnostics.Process myproc = System.Diagnostics.Process.GetCurrentProcess();
-            myproc.PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
+            System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
 
             DataSet dsDBObjects = new DataSet("ObjectsData");
 
-            string sSQL = "";
-            string sSQLDebug = "";
             // The IN list is widened by the LIKE clause, which also returns 'PACKAGE BODY' rows,
             // so a package's specification and body are indexed as two separate items.
-            sSQL = "select object_type, object_name ";
+            string sSQL = "select object_type, object_name ";
             sSQL += "FROM user_objects ";
             sSQL += "WHERE (object_type IN ('PROCEDURE', ";
             sSQL += "'TRIGGER','FUNCTION','PACKAGE') ";
             sSQL += "or object_type like '%PACKAGE%') ";
-            sSQLDebug = sSQL;
-            string sConnectionString = sOracleConnectionString;
-            OracleConnection oOracleConnection = new OracleConnection(sConnectionString);
+            OracleConnection oOracleConnection = new OracleConnection(sOracleConnectionString);
 
             try
             {
@@ -337,7 +321,7 @@ namespace LandeRen
             }
             catch (OracleException oex)
             {
-                mylog.InsertErrorLog(oex.Message, "OracleCrawler: " + sSQLDebug);
+                mylog.InsertErrorLog(oex.Message, "OracleCrawler: " + sSQL);
                 return dsDBObjects;
             }
 
@@ -350,7 +334,7 @@ namespace LandeRen
             }
             catch (OracleException oex)
             {
-                mylog.InsertErrorLog(oex.Message, "OracleCrawler: " + sSQLDebug);
+                mylog.InsertErrorLog(oex.Message, "OracleCrawler: " + sSQL);
                 return dsDBObjects;
             }
             finally
@@ -370,8 +354,7 @@ namespace LandeRen
         private string GetOracleObjectData(string sObjectType, string sObjectName)
         {
             // Set low priority....
-            System.Diagnostics.Process myproc = System.Diagnostics.Process.GetCurrentProcess();
-            myproc.PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
+            System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
 
             string sSQL = "";
             // Each type maps to the dictionary view that holds its text: triggers use
@@ -400,13 +383,12 @@ namespace LandeRen
 
             string sData = "";
             string sSQLDebug = "";
-            string sConnectionString = sOracleConnectionString;
             // SQLSafe quotes the name before it is formatted into the {0} slot; the same string is
             // kept for log messages.
             sSQLDebug = String.Format(sSQL, SQLSafe(sObjectName));
             OracleDataReader odrRows;
             OracleCommand ocCommand = new OracleCommand();
-            OracleConnection oOracleConnection = new OracleConnection(sConnectionString);
+            OracleConnection oOracleConnection = new OracleConnection(sOracleConnectionString);
             sSQL = String.Format(sSQL, (SQLSafe(sObjectName)));
             try
             {
@@ -462,8 +444,7 @@ namespace LandeRen
         private string[] GetOracleTableData(string sTableName)
         {
             // Set low priority....
-            System.Diagnostics.Process myproc = System.Diagnostics.Process.GetCurrentProcess();
-            myproc.PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
+            System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
 
             // Select the columns for a table.
             string sSQL = "select column_name from USER_TAB_COLUMNS where table_name= {0}";
@@ -471,10 +452,9 @@ namespace LandeRen
             // Stays null on every failure and when no columns are found; only a successful read
             // replaces it with an array.
             string[] arrColumns = null;
-            string sConnectionString = sOracleConnectionString;
             OracleDataReader odrRows;
             OracleCommand ocCommand = new OracleCommand();
-            OracleConnection oOracleConnection = new OracleConnection(sConnectionString);
+            OracleConnection oOracleConnection = new OracleConnection(sOracleConnectionString);
             // The formatted string is both the executed command text and the log label. A table
             // named O'X becomes table_name= 'O''X'.
             sSQLDebug = String.Format(sSQL, SQLSafe(sTableName));
@@ -534,8 +514,7 @@ namespace LandeRen
         private void SaveColumns(string sDBName, string sTableName, string[] arrColumns)
         {
             // Set low priority....
-            System.Diagnostics.Process myproc = System.Diagnostics.Process.GetCurrentProcess();
-            myproc.PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
+            System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
 
             try
             {
@@ -582,8 +561,7 @@ namespace LandeRen
         private void SaveObjectData(Object oparam)
         {
             // Set low priority....
-            System.Diagnostics.Process myproc = System.Diagnostics.Process.GetCurrentProcess();
-            myproc.PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
+            System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;
 
             try
             {

@@ -56,8 +56,7 @@ namespace LandeRen
 		}
 		private void CrawlSqlDB()
 		{
-			string [] arrStr;
-			arrStr=CrawlDatabaseList();
+			string [] arrStr=CrawlDatabaseList();
 			CrawlViewsAndTables(arrStr);
 		}
 		private string [] CrawlTriggers(SqlConnection sSqlConnection)
@@ -159,13 +158,11 @@ namespace LandeRen
 			sSQL = sSQL +" order by ordinal_position";
 			System.Collections.ArrayList arList=new System.Collections.ArrayList(); 
 			string [] arrStr=null;
-			string strCommand="";
 			if (sSqlConnection.State.ToString().ToUpper()=="CLOSED")
 				sSqlConnection.Open();
 			System.Data.SqlClient.SqlCommand cmd=new System.Data.SqlClient.SqlCommand(); 
-			strCommand= sSQL;
 			cmd.Connection =sSqlConnection;
-			cmd.CommandText =strCommand;
+			cmd.CommandText =sSQL;
 			cmd.CommandTimeout =60;
 			cmd.Parameters.AddWithValue("@tableName", (object)sTableName ?? DBNull.Value);
 			System.Data.SqlClient.SqlDataReader myReader=null;
@@ -184,7 +181,7 @@ namespace LandeRen
 			}
 			catch(Exception ex) 
 			{
-				mylog.InsertErrorLog(ex.Message,"SQLCrawler: " + strCommand);
+				mylog.InsertErrorLog(ex.Message,"SQLCrawler: " + sSQL);
 			}
 			finally
 			{
@@ -243,15 +240,13 @@ namespace LandeRen
 					}	
 					foreach (string sTableName in arList)
 					{						
-						string [] arrColumns=null;
-						arrColumns=CrawlColumns(sSqlConnection, sTableName);
+						string [] arrColumns=CrawlColumns(sSqlConnection, sTableName);
 						if (arrColumns!=null)
 							SaveColumns(sDataBase, sTableName, arrColumns);
 					}
 					try
 					{
-						string [] arrProcedures=null;
-						arrProcedures=CrawlProcedures(sSqlConnection);
+						string [] arrProcedures=CrawlProcedures(sSqlConnection);
 						if (arrProcedures!=null)
 						{
 							int workerThreads = 0;
@@ -295,8 +290,7 @@ namespace LandeRen
 					// Trigger Crawling
 					try
 					{
-						string [] arrTriggers=null;
-						arrTriggers=CrawlTriggers(sSqlConnection);
+						string [] arrTriggers=CrawlTriggers(sSqlConnection);
 						if (arrTriggers!=null)
 						{ 
 							int workerThreads = 0;

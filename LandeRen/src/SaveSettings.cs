@@ -30,9 +30,8 @@ namespace LandeRen
 				if(value == null)
 					return;
 
-				OracleDB[] arrOracleDBs = (OracleDB[])value;
 				listOracleDBs.Clear();
-				foreach(OracleDB oOracleDB in arrOracleDBs)		
+				foreach(OracleDB oOracleDB in value)		
 				   listOracleDBs.Add(oOracleDB);
 			}
 		}
@@ -55,9 +54,8 @@ namespace LandeRen
 				if(value == null)
 					return;
 
-				SQLDB[] arrSQLDBs = (SQLDB[])value;
 				listSQLDBs.Clear();
-				foreach(SQLDB oSQLDB in arrSQLDBs)		
+				foreach(SQLDB oSQLDB in value)		
 					listSQLDBs.Add(oSQLDB);
 			}
 		}
@@ -80,9 +78,8 @@ namespace LandeRen
 				if(value == null)
 					return;
 
-				DB2DB[] arrDB2DBs = (DB2DB[])value;
 				listDB2DBs.Clear();
-				foreach(DB2DB oDB2DB in arrDB2DBs)		
+				foreach(DB2DB oDB2DB in value)		
 					listDB2DBs.Add(oDB2DB);
 			}
 		}
@@ -105,9 +102,8 @@ namespace LandeRen
 				if(value == null)
 					return;
 
-				FileItem[] arrFiles = (FileItem[])value;
 				listFiles.Clear();
-				foreach(FileItem oFileItem in arrFiles)		
+				foreach(FileItem oFileItem in value)		
 					listFiles.Add(oFileItem);
 			}
 		}

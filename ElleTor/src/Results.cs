@@ -74,7 +74,7 @@ namespace ElleTor
         /// </summary>
         protected ColorizerLibrary.Control.TextColorizerControl TextColorizerControl1 = new ColorizerLibrary.Control.TextColorizerControl();
 
-		public Results(string textBoxQuery)
+		public Results(string sQuery)
 		{
 			InitializeComponent();
 
@@ -107,7 +107,7 @@ namespace ElleTor
             
             // The raw query is kept as given; the display methods strip quotes and split it each
             // time they run.
-            sTerm = textBoxQuery;
+            sTerm = sQuery;
         }
 
 

@@ -229,9 +229,9 @@ namespace LandeRen
                 {
                     Document doc = indexReader.Document(i);
 
-                    string strPref = doc.Get("path");
+                    string strPath = doc.Get("path");
 
-                    if (strPref == path)
+                    if (strPath == path)
                     {
                         string strCrc = doc.Get("crc");
 

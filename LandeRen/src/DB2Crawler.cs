@@ -47,20 +47,20 @@ namespace LandeRen
 
                     DataSet dsTables = CrawlDB2Tables();
                     DateTime dTimeNow = DateTime.Now;
-                    string temp_sObjectType, temp_sObjectName;
+                    string sObjectType, sObjectName;
                     string[] arrColumns;
                     try
                     {
-                        temp_sObjectType = "";
-                        temp_sObjectName = "";
+                        sObjectType = "";
+                        sObjectName = "";
                         if (dsTables != null)
                         {
                             foreach (DataRow drTables in dsTables.Tables["TablesData"].Rows)
                             {
-                                temp_sObjectType = drTables.ItemArray.GetValue(0).ToString();
-                                temp_sObjectName = drTables.ItemArray.GetValue(1).ToString();
-                                arrColumns = GetDB2TableData(temp_sObjectName);
-                                SaveColumns(sDB2DatabaseName, temp_sObjectName, arrColumns);
+                                sObjectType = drTables.ItemArray.GetValue(0).ToString();
+                                sObjectName = drTables.ItemArray.GetValue(1).ToString();
+                                arrColumns = GetDB2TableData(sObjectName);
+                                SaveColumns(sDB2DatabaseName, sObjectName, arrColumns);
                             }
                         }
                     }
@@ -97,7 +97,7 @@ namespace LandeRen
         private void StartWork(DataSet dsObjects, string sTableName, string sDatabaseName)
         {
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
-            string temp_sObjectType, temp_sObjectName, sData;
+            string sObjectType, sObjectName, sData;
             byte[] bData;
             int iObjectCRC;
             string sObjectPath;
@@ -118,20 +118,20 @@ namespace LandeRen
                             System.Threading.Thread.Sleep(5000);
                             ThreadPool.GetAvailableThreads(out workerThreads, out completionPortThreads);
                         }
-                        temp_sObjectType = sTableName.Substring(3, sTableName.Length - 4).ToUpper(); // "DB2Views" -> "VIEW"
-                        temp_sObjectName = drObjects.ItemArray.GetValue(1).ToString();
-                        sData = GetDB2ObjectData(temp_sObjectType, temp_sObjectName);
+                        sObjectType = sTableName.Substring(3, sTableName.Length - 4).ToUpper(); // "DB2Views" -> "VIEW"
+                        sObjectName = drObjects.ItemArray.GetValue(1).ToString();
+                        sData = GetDB2ObjectData(sObjectType, sObjectName);
                         bData = Encoding.ASCII.GetBytes(sData);
                         compCRC.Init(CRCTool.CRCCode.CRC_CCITT);
                         iObjectCRC = (int)compCRC.crctablefast(bData);
-                        sObjectPath = sDatabaseName + "=>" + temp_sObjectType + "->" + temp_sObjectName;
-                        if (IsNewDocument(sObjectPath, iObjectCRC, sDatabaseName, temp_sObjectType, temp_sObjectName))
+                        sObjectPath = sDatabaseName + "=>" + sObjectType + "->" + sObjectName;
+                        if (IsNewDocument(sObjectPath, iObjectCRC, sDatabaseName, sObjectType, sObjectName))
                         {
                             objData = new GObjectData();
                             objData.sDatabaseType = "DB2";
                             objData.sDatabaseName = sDatabaseName;
-                            objData.sObjectType = temp_sObjectType;
-                            objData.sObjectName = temp_sObjectName;
+                            objData.sObjectType = sObjectType;
+                            objData.sObjectName = sObjectName;
                             objData.sData = sData;
                             Interlocked.Increment(ref iQueued);
                             ThreadPool.QueueUserWorkItem(new WaitCallback(SaveObjectData), objData);

@@ -160,7 +160,7 @@ namespace LandeRen
                 try
                 {
                     // Get all stored procedures, triggers, functions and packages of this Oracle user
-                    DataSet dsObjects = CrawlOracleViewProcsPackages();
+                    DataSet dsObjects = CrawlOracleObjects();
                     // Both checks are needed: a failed connection or fill still returns a non-null
                     // DataSet, but one without the "ObjectsData" table.
                     if (dsObjects != null && dsObjects.Tables["ObjectsData"] != null)
@@ -225,7 +225,7 @@ namespace LandeRen
                 }
                 catch (Exception ex)
                 {
-                    mylog.InsertErrorLog(ex.Message, "OracleCrawler: CrawlOracleViewProcsPackages" + ex.Message);
+                    mylog.InsertErrorLog(ex.Message, "OracleCrawler: CrawlOracleObjects" + ex.Message);
                 }
             }
             catch (Exception ex)
@@ -297,7 +297,7 @@ namespace LandeRen
         /// <summary>
         /// Gets all procedures, triggers, functions and packages available for the connected Oracle user.
         /// </summary>
-        private DataSet CrawlOracleViewProcsPackages()
+        private DataSet CrawlOracleObjects()
         {
             // Set low priority....
             System.Diagnostics.Process.GetCurrentProcess().PriorityClass = System.Diagnostics.ProcessPriorityClass.Idle;

@@ -162,11 +162,11 @@ namespace ElleTor
             }
             catch (System.ComponentModel.Win32Exception ex)
             {
-                MessageBox.Show("Please download and reinstall the application.\n" + ex.Message.ToString());
+                MessageBox.Show("Please download and reinstall the application.\n" + ex.Message);
             }
             catch (InvalidOperationException ex)
             {
-                MessageBox.Show("Please download and reinstall the application.\n" + ex.Message.ToString());
+                MessageBox.Show("Please download and reinstall the application.\n" + ex.Message);
             }
             pathIndex = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "OblanexDB");
             timer = new System.Timers.Timer();
@@ -220,7 +220,7 @@ namespace ElleTor
             }
             catch(Exception ex)
             {
-                MessageBox.Show("Could not Launch Help Page.\nHelp us improve report this bug to bugs@product.example" + ex.Message.ToString());
+                MessageBox.Show("Could not Launch Help Page.\nHelp us improve report this bug to bugs@product.example" + ex.Message);
             }
         }
         
@@ -271,11 +271,11 @@ namespace ElleTor
             }
             catch (System.ComponentModel.Win32Exception ex)
             {
-                MessageBox.Show("Please download and reinstall the application.\n" + ex.Message.ToString());
+                MessageBox.Show("Please download and reinstall the application.\n" + ex.Message);
             }
             catch (Exception ex)
             {
-                MessageBox.Show("Could not Start Crawl.\nHelp us improve report this bug to bugs@product.example" + ex.Message.ToString());
+                MessageBox.Show("Could not Start Crawl.\nHelp us improve report this bug to bugs@product.example" + ex.Message);
             }
         }
         #region Methods to change the icon animation event

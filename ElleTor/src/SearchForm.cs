@@ -433,7 +433,7 @@ namespace ElleTor
             {
                 streamWriterResults.Close();
                 searcher.IndexReader.Dispose();
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
                 return;
             }
 			

@@ -533,7 +533,7 @@ namespace ElleTor
 			string strSQLTrustedConnection="";
 			if(this.treeView1.SelectedNode != null)
 			{				
-				if(treeView1.SelectedNode.Text.ToString()=="SQL")
+				if(treeView1.SelectedNode.Text=="SQL")
 				{
 					if(cbTrustedConnection.Checked)
 					{
@@ -548,18 +548,18 @@ namespace ElleTor
 					this.treeView1.SelectedNode.Nodes.Add(Node(tbDataSource.Text,s));
                     
 				}
-				else if(treeView1.SelectedNode.Text.ToString()=="Oracle")
+				else if(treeView1.SelectedNode.Text=="Oracle")
 				{
 					OracleDB s =	new OracleDB( 
                         this.cbTNSEntries.Text,tbUserId.Text,tbPassword.Text);
                     this.treeView1.SelectedNode.Nodes.Add(Node(tbDataSource.Text,s));                    
 				}
-				else if(treeView1.SelectedNode.Text.ToString()=="DB2")
+				else if(treeView1.SelectedNode.Text=="DB2")
 				{
 					DB2DB s =	new DB2DB( tbServer.Text,tbPort.Text,tbDataSource.Text,tbUserId.Text,tbPassword.Text);
 					this.treeView1.SelectedNode.Nodes.Add(Node(tbDataSource.Text,s));
 				}
-				else if(treeView1.SelectedNode.Text.ToString()=="Extensions")
+				else if(treeView1.SelectedNode.Text=="Extensions")
 				{
 					//add extenstions
 					FileItem o =	new FileItem(tbServer.Text,tbPort.Text);
@@ -567,7 +567,7 @@ namespace ElleTor
 				}														
 				else
 				{
-					if(treeView1.SelectedNode.Parent.Text.ToString()=="SQL")
+					if(treeView1.SelectedNode.Parent.Text=="SQL")
 					{
 						if(cbTrustedConnection.Checked)
 						{
@@ -581,19 +581,19 @@ namespace ElleTor
 							tbDataSource.Text,tbUserId.Text,tbPassword.Text,strSQLTrustedConnection);
 						this.treeView1.SelectedNode.Parent.Nodes.Add(Node(tbDataSource.Text,s));						
 					}
-					else if(treeView1.SelectedNode.Parent.Text.ToString()=="Oracle")
+					else if(treeView1.SelectedNode.Parent.Text=="Oracle")
 					{
 						OracleDB s =	new OracleDB( 
                             this.cbTNSEntries.Text,tbUserId.Text,tbPassword.Text);
                         this.treeView1.SelectedNode.Parent.Nodes.Add(Node(tbDataSource.Text,s));						
 					}
-					else if(treeView1.SelectedNode.Parent.Text.ToString()=="DB2")
+					else if(treeView1.SelectedNode.Parent.Text=="DB2")
 					{
 						DB2DB s =	new DB2DB(tbServer.Text,tbPort.Text,
 							tbDataSource.Text,tbUserId.Text,tbPassword.Text);
 						this.treeView1.SelectedNode.Parent.Nodes.Add(Node(tbDataSource.Text,s));
 					}
-					else if(treeView1.SelectedNode.Parent.Text.ToString()=="Extensions")
+					else if(treeView1.SelectedNode.Parent.Text=="Extensions")
 					{
 						//add extenstions
 						FileItem o =	new FileItem(tbServer.Text,tbPort.Text);
@@ -626,7 +626,7 @@ namespace ElleTor
 			string strSQLTrustedConnection="";
 			if(this.treeView1.SelectedNode != null && this.treeView1.SelectedNode.Parent != null)
 			{	
-				if(treeView1.SelectedNode.Parent.Text.ToString()=="SQL")
+				if(treeView1.SelectedNode.Parent.Text=="SQL")
 				{
 					if(cbTrustedConnection.Checked)
 					{
@@ -641,20 +641,20 @@ namespace ElleTor
 					this.treeView1.SelectedNode.Tag = s;
 					this.treeView1.SelectedNode.Text = tbDataSource.Text;
 				}
-				else if(treeView1.SelectedNode.Parent.Text.ToString()=="Oracle")
+				else if(treeView1.SelectedNode.Parent.Text=="Oracle")
 				{
 					OracleDB s =	new OracleDB( 
                         this.cbTNSEntries.Text,tbUserId.Text,tbPassword.Text);
                     this.treeView1.SelectedNode.Tag = s;
                     this.treeView1.SelectedNode.Text = tbDataSource.Text;                    
 				}
-				else if(treeView1.SelectedNode.Parent.Text.ToString()=="DB2")
+				else if(treeView1.SelectedNode.Parent.Text=="DB2")
 				{
 					DB2DB s =	new DB2DB( tbServer.Text,tbPort.Text,tbDataSource.Text,tbUserId.Text,tbPassword.Text);
 					this.treeView1.SelectedNode.Tag = s;
 					this.treeView1.SelectedNode.Text = tbDataSource.Text;
 				}
-				else if(treeView1.SelectedNode.Parent.Text.ToString()=="Extensions")
+				else if(treeView1.SelectedNode.Parent.Text=="Extensions")
 				{
 					//add extenstions
 					FileItem o =	new FileItem(tbServer.Text,tbPort.Text);
@@ -757,7 +757,7 @@ namespace ElleTor
             for (int j = 0; j < nodes.Count; j++)
             {
                 //child nodes of current tree view node
-                if (nodes[j].Tag.ToString() == "folder" && nodes[j].Text.ToString() == "SQL")
+                if (nodes[j].Tag.ToString() == "folder" && nodes[j].Text == "SQL")
                 {
                     foreach (SQLDB tmp in newList.SQLDBs)
                     {
@@ -767,7 +767,7 @@ namespace ElleTor
                     }
                 }
 
-                else if (nodes[j].Tag.ToString() == "folder" && nodes[j].Text.ToString() == "DB2")
+                else if (nodes[j].Tag.ToString() == "folder" && nodes[j].Text == "DB2")
                 {
                     foreach (DB2DB tmp in newList.DB2DBs)
                     {
@@ -776,7 +776,7 @@ namespace ElleTor
                         nodes[j].Nodes.Add(Node(tmp.database, tmp));
                     }
                 }
-                else if (nodes[j].Tag.ToString() == "folder" && nodes[j].Text.ToString() == "Oracle")
+                else if (nodes[j].Tag.ToString() == "folder" && nodes[j].Text == "Oracle")
                 {
                     foreach (OracleDB tmp in newList.OracleDBs)
                     {
@@ -785,7 +785,7 @@ namespace ElleTor
                         nodes[j].Nodes.Add(Node(tmp.database, tmp));
                     }
                 }
-                else if (nodes[j].Tag.ToString() == "folder" && nodes[j].Text.ToString() == "Extensions")
+                else if (nodes[j].Tag.ToString() == "folder" && nodes[j].Text == "Extensions")
                 {
                     foreach (FileItem tmp in newList.FileItems)
                     {
@@ -805,7 +805,7 @@ namespace ElleTor
 			}
 			catch(Exception err)
 			{
-				MessageBox.Show("Could not Add Entry\nHelp us improve report this bug to bugs@helpdesk.example"+err.Message.ToString());
+				MessageBox.Show("Could not Add Entry\nHelp us improve report this bug to bugs@helpdesk.example"+err.Message);
 			}
 
 		}
@@ -818,7 +818,7 @@ namespace ElleTor
 			}
 			catch(Exception err)
 			{
-				MessageBox.Show("Could not Replace Entry\nHelp us improve report this bug to bugs@helpdesk.example"+err.Message.ToString());
+				MessageBox.Show("Could not Replace Entry\nHelp us improve report this bug to bugs@helpdesk.example"+err.Message);
 			}
 		}
 
@@ -1288,7 +1288,7 @@ namespace ElleTor
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show(err.Message.ToString());
+				MessageBox.Show(err.Message);
 				this.btnAdd.Enabled=false;
 				this.btnReplace.Enabled=false;
 			}
@@ -1320,7 +1320,7 @@ namespace ElleTor
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show(err.Message.ToString());
+				MessageBox.Show(err.Message);
 				this.btnAdd.Enabled=false;
 				this.btnReplace.Enabled=false;
 			}
@@ -1351,7 +1351,7 @@ namespace ElleTor
 			}
 			catch (Exception err)
 			{
-				MessageBox.Show(err.Message.ToString());
+				MessageBox.Show(err.Message);
 				this.btnAdd.Enabled=false;
 				this.btnReplace.Enabled=false;
 			}

@@ -92,7 +92,7 @@ namespace LandeRen
             
             Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.Idle;
 
-            mylog.WriteLine("CodeCrawler: " + directory.FullName.ToString());
+            mylog.WriteLine("CodeCrawler: " + directory.FullName);
             // Each pattern goes to DirectoryInfo.GetFiles as a file-name wildcard matched only in
             // this folder; subfolders are reached by the recursion below.
             foreach (string pattern in patterns)

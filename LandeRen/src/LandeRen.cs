@@ -134,7 +134,7 @@ namespace LandeRen
 			}
 			catch(System.SystemException ex)
 			{
-				mylog.InsertErrorLog("Main Crawler", "Failure in ProcessRequest: "+ex.Message.ToString()+ex.StackTrace.ToString());
+				mylog.InsertErrorLog("Main Crawler", "Failure in ProcessRequest: "+ex.Message+ex.StackTrace);
 			}
 			bProcessing = false;
 		}

@@ -82,7 +82,7 @@ namespace LandeRen
 				myReader = cmd.ExecuteReader();
 				while (myReader.Read())
 				{
-					if (myReader.GetName(0).ToString() != "error_num")
+					if (myReader.GetName(0) != "error_num")
 					{
 						arList.Add(myReader.GetValue(0).ToString());
 					}
@@ -127,7 +127,7 @@ namespace LandeRen
 				myReader = cmd.ExecuteReader();
 				while (myReader.Read())
 				{
-					if (myReader.GetName(0).ToString() != "error_num")
+					if (myReader.GetName(0) != "error_num")
 					{
 						arList.Add(myReader.GetValue(0).ToString());
 					}
@@ -171,7 +171,7 @@ namespace LandeRen
 				myReader = cmd.ExecuteReader();
 				while (myReader.Read())
 				{
-					if (myReader.GetName(0).ToString() != "error_num")
+					if (myReader.GetName(0) != "error_num")
 					{
 						arList.Add(myReader.GetValue(0).ToString());
 					}
@@ -220,7 +220,7 @@ namespace LandeRen
 						myReader = cmd.ExecuteReader();
 						while (myReader.Read())
 						{
-							if (myReader.GetName(0).ToString() != "error_num")
+							if (myReader.GetName(0) != "error_num")
 							{
 								arList.Add(myReader.GetValue(0).ToString());
 							}
@@ -418,7 +418,7 @@ namespace LandeRen
 				myReader = cmd.ExecuteReader();
 				while (myReader.Read())
 				{
-					if (myReader.GetName(0).ToString() != "error_num")
+					if (myReader.GetName(0) != "error_num")
 					{
 						strResult=strResult+ myReader.GetValue(0).ToString() +"<br/>";
 					}
@@ -459,7 +459,7 @@ namespace LandeRen
 				myReader = cmd.ExecuteReader();
 				while (myReader.Read())
 				{
-					if (myReader.GetName(0).ToString() != "error_num")
+					if (myReader.GetName(0) != "error_num")
 					{
 						strResult=strResult+ myReader.GetValue(0).ToString() + "<br/>";
 					}
@@ -508,7 +508,7 @@ namespace LandeRen
 				}
 				while (myReader.Read())
 				{
-					if (myReader.GetName(0).ToString() != "error_num")
+					if (myReader.GetName(0) != "error_num")
 					{
 						arList.Add(myReader.GetValue(0).ToString());
 					}

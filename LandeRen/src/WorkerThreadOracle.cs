@@ -119,7 +119,7 @@ namespace LandeRen
                 catch (Exception ex)
                 {
                     Trace.WriteLine("OracleCrawler - " + sSQL);
-                    Trace.WriteLine("OracleCrawler - " + ex.Message.ToString());
+                    Trace.WriteLine("OracleCrawler - " + ex.Message);
                 }
 
                 cmd.Dispose();
@@ -199,7 +199,7 @@ namespace LandeRen
                 catch (Exception ex)
                 {
                     Trace.WriteLine("OracleCrawler - " + sSQL);
-                    Trace.WriteLine("OracleCrawler - " + ex.Message.ToString());
+                    Trace.WriteLine("OracleCrawler - " + ex.Message);
                 }
 
                 cmd.Dispose();

@@ -51,8 +51,6 @@ namespace LandeRen
                     string[] arrColumns;
                     try
                     {
-                        sObjectType = "";
-                        sObjectName = "";
                         if (dsTables != null)
                         {
                             foreach (DataRow drTables in dsTables.Tables["TablesData"].Rows)

@@ -383,13 +383,12 @@ namespace LandeRen
 
             string sData = "";
             string sSQLDebug = "";
-            // SQLSafe quotes the name before it is formatted into the {0} slot; the same string is
-            // kept for log messages.
+            // SQLSafe quotes the name before it is formatted into the {0} slot; the formatted string
+            // is both the executed command text and the log label.
             sSQLDebug = String.Format(sSQL, SQLSafe(sObjectName));
             OracleDataReader odrRows;
             OracleCommand ocCommand = new OracleCommand();
             OracleConnection oOracleConnection = new OracleConnection(sOracleConnectionString);
-            sSQL = String.Format(sSQL, (SQLSafe(sObjectName)));
             try
             {
                 // Check to make sure that the connection is open.
@@ -403,7 +402,7 @@ namespace LandeRen
             }
 
             ocCommand.Connection = oOracleConnection;
-            ocCommand.CommandText = sSQL;
+            ocCommand.CommandText = sSQLDebug;
             try
             {
                 odrRows = ocCommand.ExecuteReader();
